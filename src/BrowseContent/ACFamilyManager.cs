@@ -1,0 +1,244 @@
+using TaltaTor.BrowseContent.Models;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Autodesk.Revit.DB;
+using TaltaTor.Utils;
+
+namespace TaltaTor.BrowseContent
+{
+ public class ACFamilyManager
+    {
+        #region properies
+        private ACObjects ObjectsServerData
+        {
+            get; set;
+        }
+
+        public double ProgressIncrementValue { get; set; }
+        public int ProgressValue { get; set; }
+        public bool Stop { get; set; }
+      
+        #endregion
+
+        public ACFamilyManager(ACObjects pObjects)
+        {
+            ObjectsServerData = pObjects;
+        }
+
+        /// <summary>
+        /// Works inside p_familyDocument in a single transaction. Any failure before the loop is
+        /// swallowed silently, and a failure on one parameter only skips that parameter.
+        /// </summary>
+        public void UpdateParameters(Document p_doc, Family p_family, Document p_familyDocument, BackgroundWorker p_backgroundworker, double p_paramUpdateStart, double p_paramUpdateStep)
+        {
+            if (ObjectsServerData.Count == 0)
+            {
+                return;
+            }
+            try
+            {
+                ParametersModel parameterSettings = TaltaTor.Config.Instance.GetParameterSettings();
+                var sharedparametergroup = ACHelper.SetSharedParametersFileAndCreateGroupIfDoesNotExist(p_familyDocument);
+                var sharedparameterdefinitions = sharedparametergroup.Definitions;
+                FamilyManager familymanager = p_familyDocument.FamilyManager;
+                // Only the first object's parameters are applied; the Count check above guarantees
+                // there is one.
+                ACParameters taltatorparameters = ObjectsServerData.FirstOrDefault().Parameters;
+
+                using (Transaction transaction = new Transaction(p_familyDocument, "Add parameters"))
+                {
+                    transaction.Start();
+                    // Sorting by BIMParameterName fixes the order in which parameters are
+                    // processed and progress is reported.
+                    List<ACParameter> ListParameters=taltatorparameters.OrderBy<ACParameter, string>(p => p.BIMParameterName).ToList();
+                    var i = 0;
+                    FamilyManager pFamMgr = p_familyDocument.FamilyManager;
+                    FamilyType famTypeOrg = pFamMgr.CurrentType;
+                    FamilyType famType = pFamMgr.CurrentType;
+                    if (!pFamMgr.CurrentType.Name.Equals(famType.Name))
+                        pFamMgr.CurrentType = famType;
+                    foreach (ACParameter parameter in ListParameters)
+                    {
+                        // Stopping leaves the loop but still commits, so changes made to earlier
+                        // parameters are kept.
+                        if (Stop) { break; }
+                        if (ACHelper.IsValidParameters(parameter.RevitName))
+                        {
+                            try
+                            {
+                                // SingleOrDefault throws if the shared group holds two definitions
+                                // with the same name; the inner catch then skips this parameter
+                                // without adding to the progress count.
+                                ExternalDefinition definition = (ExternalDefinition)sharedparameterdefinitions.Where(d => d.Name == parameter.RevitName).SingleOrDefault();
+                                if (definition == null)
+                                {
+                                    definition = (ExternalDefinition)ACHelper.CreateSharedParametersDefinitionIfDoesNotExist(p_familyDocument.Application.SharedParametersFilename, parameter, sharedparametergroup, parameterSettings);
+                                }
+                                if (definition == null) { continue; }
+                                FamilyParameter parameter2 = null;
+                                foreach (FamilyParameter familyParameter in familymanager.Parameters)
+                                {
+                                    // Matching here ignores case, while the definition lookup
+                                    // above compares names exactly.
+                                    if (parameter.RevitName.Equals(familyParameter.Definition.Name, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        parameter2 = familyParameter;
+                                        break;
+                                    }
+                                }
+                                if (parameter2 == null)
+                                {
+                                    parameter2 = familymanager.AddParameter(definition, ACHelper.GetParameterGroup(parameter), false);
+                                }
+                                else if ((parameter2.Definition.ParameterType != ACHelper.GetParameterType(parameter)) || (parameter2.Definition.ParameterGroup != ACHelper.GetParameterGroup(parameter)))
+                                {
+                                    familymanager.RemoveParameter(parameter2);
+                                    parameter2 = familymanager.AddParameter(definition, ACHelper.GetParameterGroup(parameter), false);
+                                }
+                                // Obsolete parameters are handled after the add/replace step, so
+                                // an obsolete parameter may be added or replaced and then removed
+                                // in the same pass; either way it ends up absent and no value is
+                                // set.
+                                if (parameter.Obsolete)
+                                {
+                                    if (parameter2 != null)
+                                    {
+                                        familymanager.RemoveParameter(parameter2);
+                                    }
+                                    parameter2 = null;
+                                }
+
+                                if ((parameter2 != null) && (ACHelper.IsNeededToSetParameterValue(p_doc, p_family, parameter)))
+                                {
+                                    ACHelper.SetParameterValue(familymanager, parameter2, parameter, parameterSettings);
+                                }
+                              
+                            }
+                            catch (Exception)
+                            {
+                            }
+                            i++;
+                            // Progress runs from p_paramUpdateStart to p_paramUpdateStart +
+                            // p_paramUpdateStep across valid parameters; e.g. start 40, step 50,
+                            // 10 parameters gives 45, 50 ... 90. Parameters rejected by
+                            // IsValidParameters are not counted, so the end value may fall short
+                            // of start + step.
+                            this.ProgressValue = (int)(p_paramUpdateStart + (double)i * (p_paramUpdateStep / (double)ListParameters.Count));
+                            p_backgroundworker.ReportProgress(ProgressValue);
+                        }
+                    }
+                    // The current family type is put back before commit so the document keeps the
+                    // type that was active on entry.
+                    if (!pFamMgr.CurrentType.Name.Equals(famTypeOrg.Name))
+                        pFamMgr.CurrentType = famTypeOrg;
+
+                    transaction.Commit();
+                }
+              
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Type-parameter variant working directly in m_doc. It opens no transaction of its own, so
+        /// the caller or the ParameterUtils calls must supply one.
+        /// </summary>
+        internal void UpdateParameters(Document m_doc, ElementType p_elementType, BackgroundWorker p_backgroundworker, double p_paramUpdateStart, double p_paramUpdateStep)
+        {
+            if (ObjectsServerData.Count == 0)
+            {
+                return;
+            }
+            try
+            {
+                ParametersModel parameterSettings = TaltaTor.Config.Instance.GetParameterSettings();
+                // Called only so the shared parameters file and group exist; its definitions are
+                // not used.
+                _ = ACHelper.SetSharedParametersFileAndCreateGroupIfDoesNotExist(m_doc).Definitions;
+                List<ACParameter> list
+                    = (from p in ObjectsServerData.FirstOrDefault().Parameters
+                       orderby p.BIMParameterName
+                       select p).ToList();
+                int num = 0;
+                using (List<ACParameter>.Enumerator eNum = list.GetEnumerator())
+                {
+                    while (eNum.MoveNext())
+                    {
+                        if (Stop)
+                        {
+                            break;
+                        }
+                        ACParameter parameter = eNum.Current;
+                        if (!ACHelper.IsValidParameters(parameter.RevitName))
+                        {
+                            continue;
+                        }
+                        try
+                        {
+                            // A type configured in the parameter settings by name takes precedence
+                            // over the type derived from the downloaded parameter.
+                            ParameterType parameterType = ParameterType.Text;
+                            TaltaTorParameterModel taltaTorParameterModel = parameterSettings.TaltaTorParameters
+                                .Where((TaltaTorParameterModel o) => o.Name.IsEqualTo(parameter.RevitName))
+                                .FirstOrDefault();
+                            if (taltaTorParameterModel != null)
+                            {
+                                parameterType = taltaTorParameterModel.GetParameterType();
+                            }
+                            else
+                            {
+                                parameterType = ACHelper.GetParameterType(parameter);
+                            }
+                            TaltaTor.Models.BoParameterModel parameterModel = new TaltaTor.Models.BoParameterModel(parameter.RevitName, "TaltaTorAWS", parameterType, p_elementType.Category.ToBuiltinCategory(), ACHelper.GetParameterGroup(parameter), true, inActive: false);
+                            if (taltaTorParameterModel != null)
+                            {
+                                // Reusing the configured GUID binds the parameter to the same
+                                // shared definition as other projects that use the settings.
+                                parameterModel.SetGuid(taltaTorParameterModel.GetGuid());
+                            }
+                            Parameter parameterByName = p_elementType.GetParameterByName(parameter.RevitName);
+                            if (parameterByName == null && !parameter.Obsolete)
+                            {
+                                TaltaTor.Library.ParameterUtils.CreateParameter(ACExtension.GetUiApplication(m_doc), parameterModel, false);
+                            }
+                            else if (parameterByName != null && parameter.Obsolete)
+                            {
+                                TaltaTor.Library.ParameterUtils.RemoveTypeParameter(ACExtension.GetUiApplication(m_doc), parameterModel, false, false);
+                            }
+                            // Looked up again because the create or remove call above may have
+                            // changed whether the parameter exists.
+                            parameterByName = p_elementType.GetParameterByName(parameter.RevitName);
+                            if (parameterByName != null)
+                            {
+                                // A value supplied by the settings overrides the downloaded value;
+                                // the downloaded value is used only when the settings return null.
+                                string text = parameterSettings.GetValue(parameter);
+                                if (text == null)
+                                {
+                                    text = parameter.BIMParameterValue;
+                                }
+                                TaltaTor.Library.ParameterUtils.SetParameter(parameterByName, text);
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                        num++;
+                        // Same progress formula as the family variant; parameters skipped by
+                        // IsValidParameters are not counted here either.
+                        ProgressValue = (int)((double)p_paramUpdateStart + (double)num * (p_paramUpdateStep / (double)list.Count));
+                        p_backgroundworker.ReportProgress(ProgressValue);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

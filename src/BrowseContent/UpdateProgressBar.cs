@@ -1,0 +1,1296 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using TaltaTor.Library;
+using TaltaTor.Library.Extensions;
+using TaltaTor.Models;
+using TaltaTor.Service.AppApi.Dto;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace TaltaTor.BrowseContent
+{
+    [ComVisible(true)]
+    public class UpdateProgressBar : System.Windows.Forms.Form, IProgressBar
+    {
+        private Document m_doc;
+
+        private UIDocument m_activeDoc;
+
+        private IList<Family> m_families = new List<Family>();
+
+        private IList<ElementType> m_elementTypes = new List<ElementType>();
+
+        private IList<Document> m_famDocs;
+
+        private double m_paramUpdateStart;
+
+        private double m_paramUpdateStep;
+
+        private int m_paramUpdateCount;
+
+        private bool m_stop;
+
+        public bool m_updateBOPC;
+
+        private bool m_backGround = true;
+
+        public bool IsDocumentCompleted { get; private set; }
+
+        private IDictionary<string, UpdateBOItem> m_docBOFamilies = new SortedDictionary<string, UpdateBOItem>();
+
+        private IDictionary<string, UpdateBOItem> m_docBOTypes = new SortedDictionary<string, UpdateBOItem>();
+
+        private IList<Family> m_selectedBOFamilies = new List<Family>();
+
+        private IList<ElementType> m_selectedBOElementTypes = new List<ElementType>();
+
+        private IList<UpdateBOItem> m_selectedBOPCs;
+
+        private ACFamilyManager m_FamilyManager;
+
+        public Dictionary<string, ProductUpdateResultItem> m_productUpdateResultList = new Dictionary<string, ProductUpdateResultItem>();
+
+        private ProductUpdateResultItem m_productUpdateResultItem;
+
+        public Dictionary<string, BopcUpdateResultItem> m_bopcUpdateResultList = new Dictionary<string, BopcUpdateResultItem>();
+
+        private BopcUpdateResultItem m_bopcUpdateResultItem;
+
+        private double m_value;
+
+        private bool m_isClosed;
+
+        public string m_error = string.Empty;
+
+        private BrowserControl m_browserControl;
+
+        private IContainer components;
+
+        private BackgroundWorker backgroundWorker;
+
+        public UpdateProgressBar(UIDocument p_activeDoc, bool p_updateBOPC)
+        {
+            InitializeComponent();
+            m_activeDoc = p_activeDoc;
+            m_doc = p_activeDoc.Document;
+            m_updateBOPC = p_updateBOPC;
+            m_famDocs = new List<Document>();
+            // Collection and selection below run in the constructor, before Shown, so the progress
+            // page loads only after them.
+            base.Shown += ProgressBar_Shown;
+            base.FormClosed += ProgressBar_FormClosed;
+            backgroundWorker.ProgressChanged += backgroundWorker_ProgressChanged;
+            backgroundWorker.RunWorkerCompleted += backgroundWorker_RunWorkerCompleted;
+            backgroundWorker.WorkerReportsProgress = true;
+            backgroundWorker.WorkerSupportsCancellation = true;
+            base.ControlBox = false;
+            SelectFamiliesForUpdate();
+            m_browserControl = BrowserControl.Create(this);
+            m_browserControl.ExtDocumentCompleted = DocumentCompleted;
+            m_browserControl.ExtProgressDialogOkClick = ExtProgressDialogOkClick;
+            m_browserControl.ExtProgressDialogCancelClick = ExtProgressDialogCancelClick;
+            Library.BoForms.Instance.PlaceForm(this);
+        }
+
+        public void DisposeBrowserControl()
+        {
+            m_browserControl.DisposeBrowser();
+        }
+
+        private void ProgressBar_Shown(object p_sender, EventArgs p_event)
+        {
+            // Address of the progress page shown in the embedded browser. Its OK and Cancel
+            // buttons call back into the handlers set below.
+            string url = Defined.protocol + Defined.portal + "/CadApplication/ProgressDialog?loadingText=Updating&showCancelButton=true&LoadingIcon=icon-refresh";
+            URLParams uRLParams = Auth.AutoLogon2(url);
+            m_browserControl.SetUrl(uRLParams);
+            m_browserControl.Navigate();
+            System.Windows.Forms.Application.DoEvents();
+        }
+
+        private void ProgressBar_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            // Every progress call checks this flag, so no updates are sent to the browser after
+            // the form closes.
+            m_isClosed = true;
+        }
+
+        public bool IsClosed()
+        {
+            return m_isClosed;
+        }
+
+        public void DocumentCompleted()
+        {
+            IsDocumentCompleted = true;
+        }
+
+        /// <summary>
+        /// Runs synchronously on the calling thread. Complete reloads the families, and Finish then
+        /// tells the page the run has ended if the form is still open.
+        /// </summary>
+        public void StartUpdate()
+        {
+            if (m_updateBOPC)
+            {
+                DoUpdateBOPC();
+            }
+            else
+            {
+                DoUpdateProduct();
+            }
+            Complete();
+            Finish();
+        }
+
+        public void ShowUpdateResult()
+        {
+            if (!string.IsNullOrEmpty(m_error))
+            {
+                ErrorDialog errorDialog = new ErrorDialog();
+                errorDialog.Message = m_error;
+                errorDialog.Display();
+            }
+            if (!m_updateBOPC)
+            {
+                ProductUpdateResult productUpdateResult = new ProductUpdateResult();
+                productUpdateResult.ProductUpdateResultList = m_productUpdateResultList;
+                productUpdateResult.SetUrl();
+                productUpdateResult.ShowDialog();
+                productUpdateResult.DisposeBrowserControl();
+            }
+            else
+            {
+                BopcUpdateResult bopcUpdateResult = new BopcUpdateResult();
+                bopcUpdateResult.BopcUpdateResultList = m_bopcUpdateResultList;
+                bopcUpdateResult.SetUrl();
+                bopcUpdateResult.ShowDialog();
+                bopcUpdateResult.DisposeBrowserControl();
+            }
+        }
+
+        /// <summary>
+        /// Also stops the family manager while it is busy with one product.
+        /// </summary>
+        private void Stop()
+        {
+            m_stop = true;
+            if (m_FamilyManager != null)
+            {
+                m_FamilyManager.Stop = true;
+            }
+        }
+
+        public void ExtProgressDialogCancelClick()
+        {
+            Stop();
+            Close();
+        }
+
+        public void ExtProgressDialogOkClick()
+        {
+            Close();
+        }
+
+        /// <summary>
+        /// Skipped once the form is closed, because the browser page is gone by then.
+        /// </summary>
+        private void Finish()
+        {
+            if (!m_isClosed)
+            {
+                m_browserControl.SetFinished();
+            }
+        }
+
+        /// <summary>
+        /// Runs when ReportProgress is called. Values above 100 are capped, and steps under one
+        /// point are ignored, just as in StepProgress.
+        /// </summary>
+        private void backgroundWorker_ProgressChanged(object p_sender, ProgressChangedEventArgs p_event)
+        {
+            double num = p_event.ProgressPercentage;
+            if (num > 100.0)
+            {
+                num = 100.0;
+            }
+            if (num - m_value < 1.0)
+            {
+                return;
+            }
+            m_browserControl.SetProgress(num);
+            m_value = num;
+            long ticks = DateTime.Now.Ticks;
+            // Pumps messages for one second so the embedded page can show the new value.
+            do
+            {
+                System.Windows.Forms.Application.DoEvents();
+            }
+            while (DateTime.Now.Ticks < ticks + 1000000);
+        }
+
+        /// <summary>
+        /// Saves or closes each edited family document and loads it back into the project, which
+        /// takes the progress from 90 to 100. m_famDocs and m_families are filled together in the
+        /// same order, so index num of one matches the other. After a stop, every remaining item is
+        /// marked "Cancelled" and is not reloaded.
+        /// </summary>
+        private void Complete()
+        {
+            ACHelper.CheckModelDir();
+            if (m_famDocs.Count == 0)
+            {
+                // Nothing to reload, so the bar jumps straight to 100.
+                ConfigProgress(100.0, 0.0, p_backGround: false);
+                return;
+            }
+            // The last 10 points are shared among the family documents and element types. For 4
+            // documents and 1 type each step is 10 / 5 = 2.
+            ConfigProgress(90.0, 10.0 / ((double)m_famDocs.Count + (double)m_elementTypes.Count), p_backGround: false);
+            Thread.Sleep(100);
+            int num = -1;
+            foreach (Document famDoc in m_famDocs)
+            {
+                num++;
+                if (m_stop)
+                {
+                    string productGuid = ACHelper.GetProductGuid(m_doc, m_families[num]);
+                    if (m_updateBOPC)
+                    {
+                        if (m_bopcUpdateResultList.ContainsKey(productGuid))
+                        {
+                            foreach (CloudUpdateResultItem cloud in m_bopcUpdateResultList[productGuid].clouds)
+                            {
+                                cloud.error = "Cancelled";
+                                cloud.isupdated = false;
+                            }
+                        }
+                        continue;
+                    }
+                    if (m_productUpdateResultList.ContainsKey(productGuid))
+                    {
+                        m_productUpdateResultList[productGuid].error = "Cancelled";
+                        m_productUpdateResultList[productGuid].isupdated = false;
+                    }
+                    continue;
+                }
+                try
+                {
+                    string pathName = famDoc.PathName;
+                    // A family with a file path is closed with its changes saved and reloaded from
+                    // that path. A family without one is first saved into the model folder under
+                    // its title, and any older file of that name is deleted first so SaveAs does
+                    // not fail.
+                    if (!string.IsNullOrEmpty(pathName))
+                    {
+                        famDoc.Close(true);
+                        using (Transaction transaction = new Transaction(m_doc, "TaltaTor Update"))
+                        {
+                            transaction.Start();
+                            m_doc.LoadFamily(pathName, new FamilyOption(), out Family _);
+                            transaction.Commit();
+                        }
+                        StepProgress();
+                    }
+                    else
+                    {
+                        pathName = TaltaTor.Config.Instance.ModelFolder + famDoc.Title;
+                        if (File.Exists(pathName))
+                        {
+                            File.Delete(pathName);
+                        }
+                        famDoc.SaveAs(pathName);
+                        famDoc.Close(false);
+                        using (Transaction transaction2 = new Transaction(m_doc, "TaltaTor Update"))
+                        {
+                            transaction2.Start();
+                            m_doc.LoadFamily(pathName, new FamilyOption(), out Family _);
+                            transaction2.Commit();
+                        }
+                        StepProgress();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    string productGuid2 = ACHelper.GetProductGuid(m_doc, m_families[num]);
+                    if (m_updateBOPC)
+                    {
+                        if (m_bopcUpdateResultList.ContainsKey(productGuid2))
+                        {
+                            foreach (CloudUpdateResultItem cloud2 in m_bopcUpdateResultList[productGuid2].clouds)
+                            {
+                                cloud2.error = ex.Message;
+                                cloud2.isupdated = false;
+                            }
+                        }
+                    }
+                    else if (m_productUpdateResultList.ContainsKey(productGuid2))
+                    {
+                        m_productUpdateResultList[productGuid2].error = ex.Message;
+                        m_productUpdateResultList[productGuid2].isupdated = false;
+                    }
+                }
+            }
+            SetProgress(100.0);
+        }
+
+        /// <summary>
+        /// Complete would run a second time here. StartUpdate calls it directly and never starts
+        /// the worker, so this handler only runs if the worker is started elsewhere.
+        /// </summary>
+        private void backgroundWorker_RunWorkerCompleted(object p_sender, RunWorkerCompletedEventArgs p_event)
+        {
+            Complete();
+        }
+
+        private void ConfigProgress(double p_paramUpdateStart, double p_paramUpdateStep, bool p_backGround = true)
+        {
+            m_paramUpdateStart = p_paramUpdateStart;
+            m_paramUpdateStep = p_paramUpdateStep;
+            m_paramUpdateCount = 0;
+            m_backGround = p_backGround;
+            StepProgress();
+        }
+
+        /// <summary>
+        /// Moves the bar to start + count * step, rounded and clamped to 0..100. A move of less
+        /// than one point only advances the counter. After a real move, the loop pumps messages for
+        /// one second (1,000,000 ticks of 100 ns), so the browser can redraw while the update holds
+        /// the UI thread.
+        /// </summary>
+        private void StepProgress()
+        {
+            if (m_isClosed)
+            {
+                return;
+            }
+            Extension.SetTopMost(this, true);
+            double thresholdHeight = m_paramUpdateStart + (double)m_paramUpdateCount * m_paramUpdateStep;
+            thresholdHeight = Math.Round(thresholdHeight);
+            if (thresholdHeight > 100.0)
+            {
+                thresholdHeight = 100.0;
+            }
+            if (thresholdHeight < 0.0)
+            {
+                thresholdHeight = 0.0;
+            }
+            // m_value only grows, so a target lower than the value already shown is skipped.
+            if (thresholdHeight - m_value < 1.0)
+            {
+                m_paramUpdateCount++;
+                return;
+            }
+            if (m_backGround)
+            {
+                backgroundWorker.ReportProgress((int)thresholdHeight);
+            }
+            else
+            {
+                m_browserControl.SetProgress(thresholdHeight);
+            }
+            m_value = thresholdHeight;
+            m_paramUpdateCount++;
+            long ticks = DateTime.Now.Ticks;
+            do
+            {
+                System.Windows.Forms.Application.DoEvents();
+            }
+            while (DateTime.Now.Ticks < ticks + 1000000);
+        }
+
+        /// <summary>
+        /// In background mode the raw value goes straight to ReportProgress without the one-point
+        /// check, and the check then happens in backgroundWorker_ProgressChanged.
+        /// </summary>
+        public void SetProgress(double p_value)
+        {
+            if (m_isClosed)
+            {
+                return;
+            }
+            Extension.SetTopMost(this, true);
+            if (m_backGround)
+            {
+                backgroundWorker.ReportProgress((int)p_value);
+                return;
+            }
+            double num = p_value;
+            if (num - m_value < 1.0)
+            {
+                return;
+            }
+            m_browserControl.SetProgress(num);
+            m_value = num;
+            long ticks = DateTime.Now.Ticks;
+            do
+            {
+                System.Windows.Forms.Application.DoEvents();
+            }
+            while (DateTime.Now.Ticks < ticks + 1000000);
+        }
+
+        /// <summary>
+        /// Updates each selected family in its own family document, then every selected element
+        /// type inside a single project transaction. Families and types share the range 10..90 of
+        /// the bar, so num counts across both loops.
+        /// </summary>
+        private void DoUpdateProduct()
+        {
+            if ((m_selectedBOFamilies == null || m_selectedBOFamilies.Count <= 0) && (m_selectedBOElementTypes == null || m_selectedBOElementTypes.Count <= 0))
+            {
+                return;
+            }
+            // With 3 families and 1 type each item gets 80 / 4 = 20 points.
+            ConfigProgress(10.0, 80.0 / ((double)m_selectedBOFamilies.Count + (double)m_selectedBOElementTypes.Count), p_backGround: true);
+            int num = 0;
+            foreach (Family selectedBOFamily in m_selectedBOFamilies)
+            {
+                string productGuid = ACHelper.GetProductGuid(m_doc, selectedBOFamily);
+                // Items without a product guid still use up their progress slice, so the later
+                // offsets stay right.
+                if (productGuid == null)
+                {
+                    StepProgress();
+                    num++;
+                    continue;
+                }
+                m_productUpdateResultItem = new ProductUpdateResultItem();
+                m_productUpdateResultItem.productguid = productGuid;
+                m_productUpdateResultItem.isupdated = false;
+                if (!m_stop && GetProductParametersInfo(selectedBOFamily, out var p_famDoc, productGuid, num))
+                {
+                    if ((object)p_famDoc != null && !m_famDocs.Contains(p_famDoc))
+                    {
+                        m_famDocs.Add(p_famDoc);
+                        m_families.Add(selectedBOFamily);
+                    }
+                    // Only the first result for a guid is kept. isupdated is true unless the item
+                    // already holds an error.
+                    if (!m_productUpdateResultList.ContainsKey(productGuid))
+                    {
+                        m_productUpdateResultList.Add(productGuid, m_productUpdateResultItem);
+                        m_productUpdateResultItem.isupdated = m_productUpdateResultItem.error == null;
+                    }
+                }
+                StepProgress();
+                num++;
+            }
+            if (m_selectedBOElementTypes.Count <= 0)
+            {
+                return;
+            }
+            // All element-type changes are committed together. An exception for one type is
+            // swallowed, so that type is skipped and gets no result entry.
+            using (Transaction transaction = new Transaction(m_doc))
+            {
+                transaction.Start("Update System Parameters");
+                foreach (ElementType selectedBOElementType in m_selectedBOElementTypes)
+                {
+                    try
+                    {
+                        string productGuid2 = ACHelper.GetProductGuid(selectedBOElementType);
+                        if (productGuid2 == null)
+                        {
+                            StepProgress();
+                            num++;
+                            continue;
+                        }
+                        m_productUpdateResultItem = new ProductUpdateResultItem();
+                        m_productUpdateResultItem.productguid = productGuid2;
+                        m_productUpdateResultItem.isupdated = false;
+                        if (!m_stop && GetProductParametersInfo(selectedBOElementType, productGuid2, num))
+                        {
+                            m_elementTypes.Add(selectedBOElementType);
+                            if (!m_productUpdateResultList.ContainsKey(productGuid2))
+                            {
+                                m_productUpdateResultList.Add(productGuid2, m_productUpdateResultItem);
+                                m_productUpdateResultItem.isupdated = m_productUpdateResultItem.error == null;
+                            }
+                        }
+                        StepProgress();
+                        num++;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>
+        /// m_selectedBOPCs holds one entry per property-set cloud, and entries of the same family
+        /// follow each other. Cloud ids are gathered until the family changes, and then that family
+        /// is opened and updated once with all its ids.
+        /// </summary>
+        private void DoUpdateBOPC()
+        {
+            if (m_selectedBOPCs == null || m_selectedBOPCs.Count == 0)
+            {
+                return;
+            }
+            // Each selected cloud gets 80 / count points of the range that starts at 10.
+            ConfigProgress(10.0, 80.0 / (double)m_selectedBOPCs.Count, p_backGround: true);
+            int num = 0;
+            string p_productGuid = null;
+            List<int> p_cloudIds = new List<int>();
+            Family family = null;
+            ElementType elementType = null;
+            foreach (UpdateBOItem selectedBOPC in m_selectedBOPCs)
+            {
+                if ((object)selectedBOPC.Family != family)
+                {
+                    if (family != null)
+                    {
+                        Document document = m_doc.EditFamily(family);
+                        if (p_cloudIds.Count != 0 && !m_famDocs.Contains(document))
+                        {
+                            m_famDocs.Add(document);
+                            m_families.Add(family);
+                            p_productGuid = ACHelper.GetProductGuid(m_doc, family);
+                            if (!m_stop)
+                            {
+                                ACBOPCManager.UpdateCloudPropertiesBOPC(family, document, p_productGuid, p_cloudIds, this);
+                            }
+                        }
+                        p_cloudIds = new List<int>();
+                    }
+                    family = selectedBOPC.Family;
+                    p_productGuid = selectedBOPC.ProductGuid;
+                }
+                if ((object)selectedBOPC.ElementType != elementType)
+                {
+                    elementType = selectedBOPC.ElementType;
+                    p_productGuid = selectedBOPC.ProductGuid;
+                }
+                try
+                {
+                    // A CloudId that is not a number is dropped without a message.
+                    int item = int.Parse(selectedBOPC.CloudId);
+                    p_cloudIds.Add(item);
+                }
+                catch
+                {
+                }
+                num++;
+            }
+            // Handles the last family group, which the loop never closes. Only this group gets an
+            // entry in m_bopcUpdateResultList.
+            if (family != null)
+            {
+                Document document2 = m_doc.EditFamily(family);
+                if (p_cloudIds.Count != 0 && !m_famDocs.Contains(document2))
+                {
+                    m_famDocs.Add(document2);
+                    m_families.Add(family);
+                    p_productGuid = ACHelper.GetProductGuid(m_doc, family);
+                    AddBopcResult(p_productGuid, p_cloudIds);
+                    if (!m_stop)
+                    {
+                        ACBOPCManager.UpdateCloudPropertiesBOPC(family, document2, p_productGuid, p_cloudIds, this);
+                    }
+                }
+            }
+            // For element types the ids gathered last, and the guid held last, are passed
+            // together.
+            if (elementType != null && !m_stop)
+            {
+                ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, p_productGuid, p_cloudIds, this);
+            }
+        }
+
+        /// <summary>
+        /// Every cloud is first recorded as updated. Complete overwrites this with an error on
+        /// cancel or failure. After a stop, nothing is added.
+        /// </summary>
+        private void AddBopcResult(string p_productGuid, List<int> p_cloudIds)
+        {
+            m_bopcUpdateResultItem = new BopcUpdateResultItem();
+            m_bopcUpdateResultItem.productguid = p_productGuid;
+            m_bopcUpdateResultItem.clouds = new List<CloudUpdateResultItem>();
+            foreach (int p_cloudId in p_cloudIds)
+            {
+                CloudUpdateResultItem cloudUpdateResultItem = new CloudUpdateResultItem();
+                cloudUpdateResultItem.id = p_cloudId;
+                cloudUpdateResultItem.isupdated = true;
+                m_bopcUpdateResultItem.clouds.Add(cloudUpdateResultItem);
+            }
+            if (!m_stop)
+            {
+                m_bopcUpdateResultList.Add(p_productGuid, m_bopcUpdateResultItem);
+            }
+        }
+
+        /// <summary>
+        /// Builds m_docBOFamilies from the current selection, or from all family instances and
+        /// exportable types when nothing is selected. Items without a stored guid are then resolved
+        /// from their product URL, so the server lookup runs in one batch. Each half of the pass
+        /// fills 50% of its own progress bar. Closing that bar sets m_stop and leaves without
+        /// finishing it.
+        /// </summary>
+        private void CollectBOFamiliesForUpdate()
+        {
+            double progress = 0.0;
+            double step = 100.0;
+            ProgressBar progressBar = new ProgressBar
+            {
+                LoadingText = "Collecting objects to update",
+                FinishText = "Collecting complete",
+                LoadingIcon = "icon-refresh",
+                Caption = "TaltaTor® Update"
+            };
+            progressBar.ShowProgressbar();
+            List<FamilyInstance> list = new List<FamilyInstance>();
+            List<ElementType> list2 = new List<ElementType>();
+            List<string> list3 = new List<string>();
+            m_docBOFamilies.Clear();
+            if (m_activeDoc.ACGetSelectionElements().Count() == 0)
+            {
+                ElementClassFilter elementClassFilter = new ElementClassFilter(typeof(FamilyInstance));
+                ICollection<Element> collection = new FilteredElementCollector(m_doc).WherePasses(elementClassFilter).ToElements();
+                List<ElementType> exportableTypes = m_doc.GetExportableTypes();
+                // With 100 instances and 150 types each element adds 50 / 250 = 0.2.
+                step = 50.0 / (double)(collection.Count() + exportableTypes.Count());
+                foreach (Element item in collection)
+                {
+                    if (progressBar.IsClosed())
+                    {
+                        m_stop = true;
+                        return;
+                    }
+                    progress += step;
+                    progressBar.SetProgress(progress);
+                    FamilyInstance familyInstance = item as FamilyInstance;
+                    if (familyInstance != null)
+                    {
+                        string productGuid = ACHelper.GetProductGuid(m_doc, familyInstance.Symbol.Family);
+                        if (string.IsNullOrEmpty(productGuid))
+                        {
+                            list.Add(familyInstance);
+                            continue;
+                        }
+                        addToBOFamilies(productGuid, familyInstance);
+                    }
+                }
+                foreach (ElementType item2 in exportableTypes)
+                {
+                    if (progressBar.IsClosed())
+                    {
+                        m_stop = true;
+                        return;
+                    }
+                    progress += step;
+                    progressBar.SetProgress(progress);
+                    string productGuid2 = ACHelper.GetProductGuid(item2);
+                    if (DevExtensions.IsEmpty(productGuid2))
+                    {
+                        list2.Add(item2);
+                    }
+                    else
+                    {
+                        addToBOTypes(productGuid2, item2);
+                    }
+                }
+            }
+            else
+            {
+                step = 50.0 / (double)m_activeDoc.ACGetSelectionElements().Count();
+                foreach (Element aCGetSelectionElement in m_activeDoc.ACGetSelectionElements())
+                {
+                    if (progressBar.IsClosed())
+                    {
+                        m_stop = true;
+                        return;
+                    }
+                    progress += step;
+                    progressBar.SetProgress(progress);
+                    FamilyInstance familyInstance2 = aCGetSelectionElement as FamilyInstance;
+                    ElementType elementType = aCGetSelectionElement.GetElementType();
+                    if (familyInstance2 != null)
+                    {
+                        string productGuid3 = ACHelper.GetProductGuid(m_doc, familyInstance2.Symbol.Family);
+                        if (string.IsNullOrEmpty(productGuid3) && familyInstance2 != null)
+                        {
+                            list.Add(familyInstance2);
+                        }
+                        else
+                        {
+                            addToBOFamilies(productGuid3, familyInstance2);
+                        }
+                    }
+                    else
+                    {
+                        if (elementType == null)
+                        {
+                            continue;
+                        }
+                        Category category = aCGetSelectionElement.Category;
+                        if (category != null && category.IsExportable())
+                        {
+                            string p_productGuid = ACHelper.GetProductGuid(elementType);
+                            if (DevExtensions.IsEmpty(p_productGuid))
+                            {
+                                list2.Add(elementType);
+                            }
+                            else
+                            {
+                                addToBOTypes(p_productGuid, elementType);
+                            }
+                        }
+                    }
+                }
+            }
+            foreach (FamilyInstance item3 in list)
+            {
+                string productUrl = ACHelper.GetProductUrl(m_doc, item3.Symbol.Family);
+                if (!string.IsNullOrEmpty(productUrl))
+                {
+                    list3.Add(productUrl);
+                }
+            }
+            foreach (ElementType item4 in list2)
+            {
+                string productUrl2 = ACHelper.GetProductUrl(item4);
+                if (!DevExtensions.IsEmpty(productUrl2))
+                {
+                    list3.Add(productUrl2);
+                }
+            }
+            // Fills the URL-to-guid map read by ProductUrl2Guid in the loops below. It must run
+            // before them.
+            ACHelper.BuildProductUrl2GuidDictionary(list3);
+            // If no element lacks a guid this divides by zero. That gives infinity, but the loops
+            // below then do not run.
+            step = 50.0 / (double)(list.Count() + list2.Count());
+            foreach (FamilyInstance item5 in list)
+            {
+                if (progressBar.IsClosed())
+                {
+                    m_stop = true;
+                    return;
+                }
+                progress += step;
+                progressBar.SetProgress(progress);
+                string productUrl3 = ACHelper.GetProductUrl(m_doc, item5.Symbol.Family);
+                if (!string.IsNullOrEmpty(productUrl3))
+                {
+                    string text = ACHelper.ProductUrl2Guid(productUrl3);
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        addToBOFamilies(text, item5);
+                    }
+                }
+            }
+            foreach (ElementType item6 in list2)
+            {
+                if (progressBar.IsClosed())
+                {
+                    m_stop = true;
+                    return;
+                }
+                progress += step;
+                progressBar.SetProgress(progress);
+                string productUrl4 = ACHelper.GetProductUrl(item6);
+                if (!DevExtensions.IsEmpty(productUrl4))
+                {
+                    string p_productGuid2 = ACHelper.ProductUrl2Guid(productUrl4);
+                    if (!DevExtensions.IsEmpty(p_productGuid2))
+                    {
+                        addToBOTypes(p_productGuid2, item6);
+                    }
+                }
+            }
+            progressBar.Finish();
+        }
+
+        /// <summary>
+        /// Key is "familyName*guid", or "familyName*guid*cloudId" in property-set mode.
+        /// SelectFamiliesForUpdate splits the key on '*' and reads the guid from position 1. When
+        /// the same key appears again, the lowest edition number is kept.
+        /// </summary>
+        private void addToBOFamilies(string p_productGuid, FamilyInstance p_familyInst)
+        {
+            if (!m_updateBOPC)
+            {
+                int bOEditionNumber = ACHelper.GetBOEditionNumber(p_familyInst.Symbol);
+                string text = ((Element)p_familyInst.Symbol.Family).Name + "*" + p_productGuid;
+                if (!m_docBOFamilies.ContainsKey(text))
+                {
+                    UpdateBOItem updateBOItem = new UpdateBOItem();
+                    updateBOItem.ProductGuid = p_productGuid;
+                    updateBOItem.EditionNumber = bOEditionNumber;
+                    updateBOItem.Family = p_familyInst.Symbol.Family;
+                    m_docBOFamilies.Add(text, updateBOItem);
+                }
+                else if (bOEditionNumber < m_docBOFamilies[text].EditionNumber)
+                {
+                    m_docBOFamilies[text].EditionNumber = bOEditionNumber;
+                }
+                return;
+            }
+            ACBOPCClouds bOPCClouds = ACBOPCManager.getBOPCClouds(p_familyInst.Symbol.Family);
+            if (bOPCClouds == null || bOPCClouds.Items.Count == 0)
+            {
+                return;
+            }
+            foreach (ACBOPCCloud item in bOPCClouds.Items)
+            {
+                string text2 = ((Element)p_familyInst.Symbol.Family).Name + "*" + p_productGuid + "*" + item.CloudId;
+                int cloudEditionNumber = ACHelper.GetCloudEditionNumber(p_familyInst.Symbol, item.Name);
+                if (!m_docBOFamilies.ContainsKey(text2))
+                {
+                    UpdateBOItem updateBOItem2 = new UpdateBOItem();
+                    updateBOItem2.ProductGuid = p_productGuid;
+                    updateBOItem2.EditionNumber = cloudEditionNumber;
+                    updateBOItem2.Family = p_familyInst.Symbol.Family;
+                    m_docBOFamilies.Add(text2, updateBOItem2);
+                }
+                else if (cloudEditionNumber < m_docBOFamilies[text2].EditionNumber)
+                {
+                    m_docBOFamilies[text2].EditionNumber = cloudEditionNumber;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Types go into m_docBOFamilies too, with ElementType set and Family null. The key format
+        /// is the same as for families.
+        /// </summary>
+        private void addToBOTypes(string p_productGuid, ElementType p_elemType)
+        {
+            if (!m_updateBOPC)
+            {
+                int bOEditionNumber = ACHelper.GetBOEditionNumber(p_elemType);
+                string text = ((Element)p_elemType).Name + "*" + p_productGuid;
+                if (!m_docBOFamilies.ContainsKey(text))
+                {
+                    UpdateBOItem updateBOItem = new UpdateBOItem();
+                    updateBOItem.ProductGuid = p_productGuid;
+                    updateBOItem.EditionNumber = bOEditionNumber;
+                    updateBOItem.ElementType = p_elemType;
+                    m_docBOFamilies.Add(text, updateBOItem);
+                }
+                else if (bOEditionNumber < m_docBOFamilies[text].EditionNumber)
+                {
+                    m_docBOFamilies[text].EditionNumber = bOEditionNumber;
+                }
+                return;
+            }
+            ACBOPCClouds bOPCClouds = ACBOPCManager.getBOPCClouds(p_elemType);
+            if (bOPCClouds == null || bOPCClouds.Items.Count == 0)
+            {
+                return;
+            }
+            foreach (ACBOPCCloud item in bOPCClouds.Items)
+            {
+                string text2 = ((Element)p_elemType).Name + "*" + p_productGuid + "*" + item.CloudId;
+                int cloudEditionNumber = ACHelper.GetCloudEditionNumber(p_elemType, item.Name);
+                if (!m_docBOFamilies.ContainsKey(text2))
+                {
+                    UpdateBOItem updateBOItem2 = new UpdateBOItem();
+                    updateBOItem2.ProductGuid = p_productGuid;
+                    updateBOItem2.EditionNumber = cloudEditionNumber;
+                    updateBOItem2.ElementType = p_elemType;
+                    m_docBOFamilies.Add(text2, updateBOItem2);
+                }
+                else if (cloudEditionNumber < m_docBOFamilies[text2].EditionNumber)
+                {
+                    m_docBOFamilies[text2].EditionNumber = cloudEditionNumber;
+                }
+            }
+        }
+
+        /// <summary>
+        /// True only if the user picked something in the selection form.
+        /// </summary>
+        public bool IsUpdate()
+        {
+            if (!m_updateBOPC)
+            {
+                return m_selectedBOFamilies != null && m_selectedBOFamilies.Count > 0 || (m_selectedBOElementTypes != null && m_selectedBOElementTypes.Count > 0);
+            }
+            return m_selectedBOPCs != null && m_selectedBOPCs.Count > 0;
+        }
+
+        /// <summary>
+        /// Merges the collected items by guid, or by guid and cloud, for the selection form. Then
+        /// it waits with a message pump until the user picks or closes. If the form is closed, the
+        /// selection stays empty and IsUpdate returns false.
+        /// </summary>
+        private void SelectFamiliesForUpdate()
+        {
+            m_selectedBOFamilies = new List<Family>();
+            CollectBOFamiliesForUpdate();
+            if (m_stop)
+            {
+                return;
+            }
+            if (m_docBOFamilies.Count == 0)
+            {
+                ErrorDialog errorDialog = new ErrorDialog();
+                errorDialog.Message = ((!m_updateBOPC) ? "No product update available." : "No Properties update available.");
+                errorDialog.Display();
+                return;
+            }
+            SortedDictionary<string, UpdateBOItem> sortedDictionary = new SortedDictionary<string, UpdateBOItem>();
+            foreach (string key in m_docBOFamilies.Keys)
+            {
+                // Index 1 is the guid only when the name before it holds no '*'.
+                string text = key.Split('*')[1];
+                string key2;
+                if (!m_updateBOPC)
+                {
+                    key2 = text;
+                }
+                else
+                {
+                    string text2 = key.Split('*')[2];
+                    key2 = text + "*" + text2;
+                }
+                UpdateBOItem updateBOItem = new UpdateBOItem();
+                updateBOItem.ProductGuid = text;
+                if (m_docBOFamilies.ContainsKey(key))
+                {
+                    updateBOItem.EditionNumber = m_docBOFamilies[key].EditionNumber;
+                    if (!sortedDictionary.ContainsKey(key2))
+                    {
+                        sortedDictionary.Add(key2, updateBOItem);
+                    }
+                }
+            }
+            SelectForUpdate selectForUpdate = new SelectForUpdate();
+            selectForUpdate.UpdateItems = sortedDictionary;
+            selectForUpdate.IsSelected = m_activeDoc.ACGetSelectionElements().Count != 0;
+            selectForUpdate.IsUpdateCloud = m_updateBOPC;
+            selectForUpdate.Show();
+            while (!selectForUpdate.ProductSelected && !selectForUpdate.IsClosed)
+            {
+                System.Windows.Forms.Application.DoEvents();
+            }
+            if (selectForUpdate.IsClosed)
+            {
+                return;
+            }
+            selectForUpdate.Close();
+            selectForUpdate.DisposeBrowserControl();
+            if (selectForUpdate.SelectedUpdateItems == null || selectForUpdate.SelectedUpdateItems.Count == 0)
+            {
+                return;
+            }
+            if (!m_updateBOPC)
+            {
+                foreach (string key3 in m_docBOFamilies.Keys)
+                {
+                    string text3 = key3.Split('*')[1];
+                    if (!selectForUpdate.SelectedUpdateItems.ContainsKey(text3))
+                    {
+                        continue;
+                    }
+                    UpdateBOItem updateBOItem2 = selectForUpdate.SelectedUpdateItems[text3];
+                    if (!updateBOItem2.UpdateAll)
+                    {
+                        // The lookup uses the bare guid, but keys of m_docBOFamilies start with
+                        // the name, so this lookup matches only if a key is exactly the guid.
+                        if (!m_docBOFamilies.ContainsKey(text3) || m_selectedBOFamilies.Contains(m_docBOFamilies[text3].Family))
+                        {
+                            continue;
+                        }
+                        Family family = m_docBOFamilies[text3].Family;
+                        ElementType elementType = m_docBOFamilies[text3].ElementType;
+                        if (family != null)
+                        {
+                            m_selectedBOFamilies.Add(family);
+                        }
+                        else if (elementType != null)
+                        {
+                            m_selectedBOElementTypes.Add(m_docBOFamilies[text3].ElementType);
+                        }
+                        continue;
+                    }
+                    // "Update all" gathers every family and exportable type in the document that
+                    // carries this guid, each added once.
+                    FilteredElementCollector filteredElementCollector = new FilteredElementCollector(m_doc);
+                    filteredElementCollector.OfClass(typeof(Family));
+                    foreach (Family item in filteredElementCollector.ToElements())
+                    {
+                        string productGuid = ACHelper.GetProductGuid(m_doc, item);
+                        if (!string.IsNullOrEmpty(productGuid) && productGuid.Equals(updateBOItem2.ProductGuid))
+                        {
+                            string key4 = ((Element)item).Name + "*" + productGuid;
+                            if (m_docBOFamilies.ContainsKey(key4) && !m_selectedBOFamilies.Contains(m_docBOFamilies[key4].Family))
+                            {
+                                m_selectedBOFamilies.Add(m_docBOFamilies[key4].Family);
+                            }
+                        }
+                    }
+                    foreach (ElementType exportableType in m_doc.GetExportableTypes())
+                    {
+                        string productGuid2 = ACHelper.GetProductGuid(exportableType);
+                        if (!DevExtensions.IsEmpty(productGuid2) && productGuid2.Equals(updateBOItem2.ProductGuid))
+                        {
+                            string key5 = ((Element)exportableType).Name + "*" + productGuid2;
+                            if (m_docBOFamilies.ContainsKey(key5) && !m_selectedBOElementTypes.Contains(m_docBOFamilies[key5].ElementType))
+                            {
+                                m_selectedBOElementTypes.Add(m_docBOFamilies[key5].ElementType);
+                            }
+                        }
+                    }
+                }
+                return;
+            }
+            // One entry per selected cloud, in the sorted key order of m_docBOFamilies. That order
+            // keeps the entries of one family next to each other for DoUpdateBOPC.
+            m_selectedBOPCs = new List<UpdateBOItem>();
+            foreach (string key6 in m_docBOFamilies.Keys)
+            {
+                string text4 = key6.Split('*')[1];
+                string text5 = key6.Split('*')[2];
+                UpdateBOItem updateBOItem3 = new UpdateBOItem();
+                string key7 = text4 + "*" + text5;
+                if (!selectForUpdate.SelectedUpdateItems.ContainsKey(key7) || !m_docBOFamilies.ContainsKey(key6))
+                {
+                    continue;
+                }
+                UpdateBOItem updateBOItem4 = selectForUpdate.SelectedUpdateItems[key7];
+                updateBOItem3.ProductGuid = updateBOItem4.ProductGuid;
+                updateBOItem3.CloudId = updateBOItem4.CloudId;
+                updateBOItem3.EditionNumber = updateBOItem4.EditionNumber;
+                updateBOItem3.UpdateAll = updateBOItem4.UpdateAll;
+                updateBOItem3.Family = m_docBOFamilies[key6].Family;
+                updateBOItem3.ElementType = m_docBOFamilies[key6].ElementType;
+                m_selectedBOPCs.Add(updateBOItem3);
+            }
+        }
+
+        /// <summary>
+        /// Posts the product id to the catalogue API and maps the JSON response to ACObjects. Any
+        /// failure shows a connection message, sets m_stop so the remaining items are skipped, and
+        /// returns null.
+        /// </summary>
+        private ACObjects GetParametersFromServer(string p_productId)
+        {
+            ACObjects aCObjects = null;
+            TaltaTorInfoRequest taltaTorInfoRequest = new TaltaTorInfoRequest();
+            taltaTorInfoRequest.AddProduct(p_productId);
+            using (WebClient webClient = new WebClient())
+            {
+                try
+                {
+                    webClient.Encoding = Encoding.UTF8;
+                    webClient.Headers.Add(HttpRequestHeader.Authorization, Auth.GetBearer());
+                    webClient.Headers.Add(HttpRequestHeader.ContentType, "application/json");
+                    TaltaTorInfoResponse taltaTorInfoResponse = JsonConvert.DeserializeObject<TaltaTorInfoResponse>(webClient.UploadString(new Uri(Defined.apiprotocol + Defined.webapi + "/app/cad/v1/TaltaTorInfo"), "POST", taltaTorInfoRequest.GetJson()));
+                    aCObjects = new ACObjects();
+                    foreach (TaltaTor.Service.AppApi.Dto.TaltaTor @object in taltaTorInfoResponse.Objects)
+                    {
+                        ACObject aCObject = new ACObject();
+                        aCObject.ProductId = @object.ProductId;
+                        aCObject.ModifyType = @object.ModifyType;
+                        aCObject.Parameters = new ACParameters();
+                        foreach (TaltaTor.Service.AppApi.Dto.BIMParameter parameter in @object.Parameters)
+                        {
+                            ACParameter item = new ACParameter
+                            {
+                                BIMParameterName = parameter.BIMParameterName,
+                                BIMParameterValue = parameter.BIMParameterValue,
+                                Modifier = parameter.Modifier,
+                                Obsolete = parameter.Obsolete.ToBool(),
+                                RevitGroup = parameter.RevitGroup,
+                                RevitName = parameter.RevitName,
+                                Value = parameter.BIMParameterValue,
+                                VariableDescription = parameter.VariableDescription,
+                                VariableModifier = parameter.VariableModifier,
+                                VariableName = parameter.VariableName,
+                                VariableGuid = parameter.VariableGuid,
+                                VariableStyle = parameter.VariableStyle,
+                                VariableType = parameter.VariableType
+                            };
+                            aCObject.Parameters.Add(item);
+                        }
+                        aCObjects.Add(aCObject);
+                    }
+                }
+                catch
+                {
+                    ErrorDialog errorDialog = new ErrorDialog();
+                    errorDialog.Message = "Seems like there is a connection issue, please check your internet access.";
+                    errorDialog.Display();
+                    m_stop = true;
+                    return null;
+                }
+            }
+            return aCObjects;
+        }
+
+        /// <summary>
+        /// An update is needed when the family has no symbol or no "Edition number" parameter, or
+        /// when the stored edition differs from the server's EDITIONNUMBER. An empty server edition
+        /// means no update. SingleOrDefault throws when the server sends the name twice.
+        /// </summary>
+        private bool NeedParamUpdate(Family p_family, ACObjects p_Objects)
+        {
+            if (p_Objects.Count == 0)
+            {
+                return false;
+            }
+            ACParameters aCParameters = p_Objects.FirstOrDefault().Parameters;
+            FamilySymbol firstFamilySymbol = ACHelper.GetFirstFamilySymbol(m_doc, p_family);
+            if (firstFamilySymbol == null)
+            {
+                return true;
+            }
+            Parameter parameter = firstFamilySymbol.ACGetParameter("Edition number");
+            if (parameter == null)
+            {
+                return true;
+            }
+            // Edition number may be stored as text or as an integer, so both are read.
+            string text = parameter.AsString();
+            if (text == null)
+            {
+                text = parameter.AsInteger().ToString();
+            }
+            ACParameter aCParameter = aCParameters.SingleOrDefault((ACParameter p) => p.BIMParameterName.ToUpper() == "EDITIONNUMBER");
+            if (aCParameter == null || string.IsNullOrEmpty(aCParameter.BIMParameterValue))
+            {
+                return false;
+            }
+            if (!string.IsNullOrEmpty(text) && text.Equals(aCParameter.BIMParameterValue))
+            {
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Same test for an element type. Unlike the family version, an empty stored edition here
+        /// gives no update.
+        /// </summary>
+        private bool NeedParamUpdate(ElementType p_elementType, ACObjects p_Objects)
+        {
+            if (p_Objects.Count > 0)
+            {
+                ACParameters aCParameters = p_Objects.FirstOrDefault().Parameters;
+                Parameter parameter = p_elementType.ACGetParameter("Edition number");
+                if (parameter == null)
+                {
+                    return true;
+                }
+                string text = parameter.AsString();
+                if (text == null)
+                {
+                    text = parameter.AsInteger().ToString();
+                }
+                ACParameter aCParameter = aCParameters.SingleOrDefault((ACParameter p) => p.BIMParameterName.ToUpper() == "EDITIONNUMBER");
+                if (aCParameter == null || string.IsNullOrEmpty(aCParameter.BIMParameterValue))
+                {
+                    return false;
+                }
+                if (!string.IsNullOrEmpty(text) && text.Equals(aCParameter.BIMParameterValue))
+                {
+                    return false;
+                }
+                if (!text.IsEmpty() && !text.IsEqualTo(aCParameter.BIMParameterValue))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Fetches the catalogue data for one family and, when its edition differs, opens the
+        /// family for editing and applies the parameters there. The family document stays open and
+        /// is handed back through p_famDoc, so Complete can save and reload it later. Returns false
+        /// with p_famDoc null when nothing was fetched or no update is needed.
+        /// </summary>
+        private bool GetProductParametersInfo(Family p_family, out Document p_famDoc, string p_productId, int p_count)
+        {
+            p_famDoc = null;
+            ACObjects parametersFromServer = GetParametersFromServer(p_productId);
+            if (parametersFromServer == null || parametersFromServer.Count == 0)
+            {
+                m_error += $"Received no parameter info from the server. Product:'{((Element)p_family).Name}' Guid:'{p_productId}'";
+                m_error += Environment.NewLine;
+                return false;
+            }
+            if (!NeedParamUpdate(p_family, parametersFromServer))
+            {
+                return false;
+            }
+            p_famDoc = m_doc.EditFamily(p_family);
+            m_FamilyManager = new ACFamilyManager(parametersFromServer);
+            LogModel.Start("Update", "Begin");
+            // The manager's progress range starts where this item's slice begins. With start 10,
+            // step 20 and p_count 2, its reports begin at 10 + 2 * 20 = 50 and span 20 points.
+            m_FamilyManager.UpdateParameters(m_doc, p_family, p_famDoc, backgroundWorker, m_paramUpdateStart + (double)p_count * m_paramUpdateStep, m_paramUpdateStep);
+            LogModel.End("Update", "End");
+            return true;
+        }
+
+        /// <summary>
+        /// Element types are changed in the project itself, inside the transaction the caller
+        /// opened, so there is no family document to hand back.
+        /// </summary>
+        private bool GetProductParametersInfo(ElementType p_elementType, string p_productId, int p_count)
+        {
+            ACObjects parametersFromServer = GetParametersFromServer(p_productId);
+            if (parametersFromServer == null || parametersFromServer.Count == 0)
+            {
+                m_error += $"Received no parameter info from the server. Product:'{((Element)p_elementType).Name}' Guid:'{p_productId}'";
+                m_error += Environment.NewLine;
+                return false;
+            }
+            if (!NeedParamUpdate(p_elementType, parametersFromServer))
+            {
+                return false;
+            }
+            m_FamilyManager = new ACFamilyManager(parametersFromServer);
+            m_FamilyManager.UpdateParameters(m_doc, p_elementType, backgroundWorker, m_paramUpdateStart + (double)p_count * m_paramUpdateStep, m_paramUpdateStep);
+            return true;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager componentResourceManager = new System.ComponentModel.ComponentResourceManager(typeof(TaltaTor.BrowseContent.UpdateProgressBar));
+            this.backgroundWorker = new System.ComponentModel.BackgroundWorker();
+            this.SuspendLayout();
+            // 
+            // UpdateProgressBar
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(1046, 396);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.Icon = ((System.Drawing.Icon)(componentResourceManager.GetObject("$this.Icon")));
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "UpdateProgressBar";
+            this.Padding = new System.Windows.Forms.Padding(8);
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "TaltaTor® Update";
+            this.ResumeLayout(false);
+
+        }
+    }
+}
