@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Autodesk.Revit.DB;
-using TaltaTor.Utils;
 
 namespace TaltaTor.BrowseContent
 {
@@ -194,7 +193,7 @@ namespace TaltaTor.BrowseContent
                             {
                                 parameterType = ACHelper.GetParameterType(parameter);
                             }
-                            TaltaTor.Models.BoParameterModel parameterModel = new TaltaTor.Models.BoParameterModel(parameter.RevitName, "TaltaTorAWS", parameterType, p_elementType.Category.ToBuiltinCategory(), ACHelper.GetParameterGroup(parameter), true, inActive: false);
+                            TaltaTor.Models.BoParameterModel parameterModel = new TaltaTor.Models.BoParameterModel(parameter.RevitName, "TaltaTorAWS", parameterType, p_elementType.Category.ToBuiltinCategory(), ACHelper.GetParameterGroup(parameter), true, isInstance: false);
                             if (taltaTorParameterModel != null)
                             {
                                 // Reusing the configured GUID binds the parameter to the same

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using TaltaTor.Service.AppApi.Dto;
-using TaltaTor.BrowseContent.Dialogs;
 using TaltaTor.BrowseContent.Models;
 using Newtonsoft.Json;
 using System;

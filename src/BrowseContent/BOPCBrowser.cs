@@ -1,12 +1,8 @@
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
-using DotNetBrowser.DOM.Events;
-using DotNetBrowser.Frames;
 using TaltaTor.BrowseContent.Library;
-using TaltaTor.BrowseContent.Settings;
 using System;
-using TaltaTor.BrowseContent.Helpers;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using Autodesk.Revit.UI;

@@ -262,6 +262,7 @@ namespace TaltaTor.Ribbon
 		public Result OnShutdown(UIControlledApplication p_application)
 		{
 			AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
+			TaltaTor.BrowseContent.Library.BoForms.Instance.SaveSettings();
 			return Result.Succeeded;
 		}
 
