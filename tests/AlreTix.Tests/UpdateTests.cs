@@ -1,0 +1,211 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using DotNetBrowser;
+using DotNetBrowser.WinForms;
+using TaltaTor;
+using TaltaTor.BrowseContent;
+using Xunit;
+
+namespace AlreTix.Tests
+{
+    /// <summary>The commands that change products and their property clouds, with the page played.</summary>
+    public class UpdateTests
+    {
+        private const string ChairGuid = "a1c4a1e0-0001-4c00-8000-000000000001";
+
+        private const string CloudsSchema = "28362243-ed5b-44da-9ebf-55fe47438252";
+
+        [Fact]
+        public void UpdateProductBringsThePickedFamilyToTheCatalogueEditionAndReportsIt()
+        {
+            var data = RevitSession.Open(Chair(@", { ""Name"": ""Seat height"", ""Type"": ""Length"", ""Group"": ""PG_GEOMETRY"", ""Guid"": ""b1a40000-0000-4000-8000-000000000005"" }",
+                @", ""Seat height"": 1.4764", ""));
+            string offered = null;
+            string result = null;
+            CloseProgressWhenFinished();
+            On<SelectForUpdate>((form, page) =>
+            {
+                page.CallFunction("extProductUpdateView_Ready");
+                offered = page.Scripts.Last();
+                page.CallFunction("extUpdateProducts", ChairGuid + ",1,false");
+                return true;
+            });
+            On<ProductUpdateResult>((form, page) =>
+            {
+                page.CallFunction("extProductUpdateResultView_Ready");
+                result = page.Scripts.Last();
+                form.Close();
+                return true;
+            });
+
+            RevitSession.Run(new UpdateProduct(), data, out _);
+
+            Assert.Equal("FakePost('" + ChairGuid + ",1;');", offered);
+            var chair = Symbol(data);
+            Assert.Equal("3", chair.LookupParameter("Edition number").AsString());
+            Assert.Equal(1.5748, chair.LookupParameter("Seat height").AsDouble(), 4);
+            Assert.Equal("TaltaTor Furniture", chair.LookupParameter("Manufacturer name").AsString());
+            Assert.Contains("\"productguid\":\"" + ChairGuid + "\",\"isupdated\":true", result);
+        }
+
+        [Fact]
+        public void UpdateBOPCAddsTheStoredCloudsCataloguePropertiesAndReportsTheCloud()
+        {
+            var data = RevitSession.Open(Chair(@", { ""Name"": ""AcousticsBOPCEditionNumber"", ""Type"": ""Integer"", ""Group"": ""PG_TEXT"" }",
+                @", ""AcousticsBOPCEditionNumber"": 1", @", ""Entities"": [ { ""Schema"": """ + CloudsSchema + @""", ""Name"": ""BOPCInfoList"",
+                ""Fields"": { ""BOPCInfoList"": ""<ACBOPCClouds><Items><ACBOPCCloud><Name>Acoustics</Name><CloudId>101</CloudId></ACBOPCCloud></Items></ACBOPCClouds>"" } } ]"));
+            string offered = null;
+            string result = null;
+            CloseProgressWhenFinished();
+            On<SelectForUpdate>((form, page) =>
+            {
+                if (!page.HasFunction("extUpdateBOPC"))
+                {
+                    return false;
+                }
+                page.CallFunction("extProductUpdateView_Ready");
+                offered = page.Scripts.Last();
+                page.CallFunction("extUpdateBOPC", ChairGuid + ",101,1");
+                return true;
+            });
+            On<BopcUpdateResult>((form, page) =>
+            {
+                page.CallFunction("extProductUpdateResultView_Ready");
+                result = page.Scripts.Last();
+                form.Close();
+                return true;
+            });
+
+            RevitSession.Run(new UpdateBOPC(), data, out _);
+
+            Assert.Equal("FakePost('" + ChairGuid + ",101,1');", offered);
+            var chair = Symbol(data);
+            Assert.Equal("A", chair.LookupParameter("AcousticClass").AsString());
+            Assert.Equal(0.85, chair.LookupParameter("SoundAbsorption").AsDouble(), 4);
+            Assert.Null(chair.LookupParameter("InternalNote"));
+            Assert.Contains("\"productguid\":\"" + ChairGuid + "\",\"clouds\":[{\"id\":101,\"isupdated\":true", result);
+        }
+
+        [Fact]
+        public void BrowseBOPCAddsACloudToTheSelectedFamilyAndLinksAndUnlinksIt()
+        {
+            var data = RevitSession.Open(Chair("", "", ""));
+            var doc = data.Application.ActiveUIDocument.Document;
+            Func<ACBOPCCloud> stored = () => new ACBOPCSchemaManager().getBOPCClouds(doc.GetElement(new ElementId(13)))?.Items.Single();
+            bool? linked = null;
+            bool? unlinked = null;
+            On<BOPCBrowser>((form, page) =>
+            {
+                if (!page.HasFunction("extAddBOPC"))
+                {
+                    return false;
+                }
+                page.CallFunction("extAddBOPC", 101);
+                return true;
+            });
+            CloseProgressWhenFinished();
+            On<BOPCBrowser>((form, page) =>
+            {
+                if (Application.OpenForms.OfType<TaltaTor.BrowseContent.ProgressBar>().Any() || stored() == null)
+                {
+                    return false;
+                }
+                page.CallFunction("extLinkBOPC", 101);
+                linked = stored().IsLinked;
+                page.CallFunction("extUnlinkBOPC", 101);
+                unlinked = stored().IsLinked;
+                form.Close();
+                return true;
+            });
+
+            RevitSession.Run(new BrowseBOPC(), data, out _);
+
+            Assert.Equal("Acoustics", stored().Name);
+            Assert.True(linked);
+            Assert.False(unlinked);
+            var chair = Symbol(data);
+            Assert.Equal("A", chair.LookupParameter("AcousticClass").AsString());
+            Assert.Equal("https://www.taltator.com/docs/tt-chair-acoustics.pdf", chair.LookupParameter("AcousticReport").AsString());
+            Assert.Null(chair.LookupParameter("InternalNote"));
+        }
+
+        [Fact]
+        public void CommandsWithNothingToWorkOnSaySo()
+        {
+            var data = RevitSession.Open("{}");
+            string message = null;
+            Action answerError = () => On<ErrorDialog>((form, page) =>
+            {
+                if (!page.HasFunction("extErrorDialogCloseClick"))
+                {
+                    return false;
+                }
+                message = WebUtility.UrlDecode(WebUtility.UrlDecode(page.Loads.Last().PostData));
+                page.CallFunction("extErrorDialogCloseClick");
+                return true;
+            });
+            answerError();
+            CloseProgressWhenFinished();
+
+            RevitSession.Run(new UpdateProduct(), data, out _);
+
+            Assert.Contains("message=" + Config.NO_UPDATES + "&", message);
+            answerError();
+
+            RevitSession.Run(new BrowseBOPC(), data, out _);
+
+            Assert.Contains("message=" + Config.SELECT_ONE + "&", message);
+        }
+
+        /// <summary>TT Chair as the catalogue gave it at edition 1, placed twice, the first selected; the arguments add
+        /// parameters, their values and the first instance's storage.</summary>
+        private static string Chair(string p_parameters, string p_values, string p_storage)
+        {
+            return @"{ ""Families"": [ { ""Id"": 10, ""Name"": ""TT Chair"", ""Category"": ""OST_Furniture"", ""Parameters"": [
+    { ""Name"": ""FAMILY_CONTENT_URL"", ""Type"": ""URL"", ""Group"": ""PG_IDENTITY_DATA"" },
+    { ""Name"": ""Edition number"", ""Type"": ""Text"", ""Group"": ""PG_IDENTITY_DATA"", ""Guid"": ""b1a40000-0000-4000-8000-000000000001"" }" + p_parameters + @" ],
+  ""Types"": [ { ""Id"": 11, ""Name"": ""600x400"", ""Values"": { ""FAMILY_CONTENT_URL"": ""https://www.taltator.com/products/tt-chair"", ""Edition number"": ""1""" + p_values + @" } } ] } ],
+  ""Instances"": [ { ""Id"": 12, ""Type"": 11" + p_storage + @" }, { ""Id"": 13, ""Type"": 11 } ], ""Selection"": [ 12 ] }";
+        }
+
+        private static Element Symbol(Autodesk.Revit.UI.ExternalCommandData p_data)
+        {
+            return new FilteredElementCollector(p_data.Application.ActiveUIDocument.Document).OfClass(typeof(FamilySymbol)).Single();
+        }
+
+        /// <summary>Plays a step on the first open window of type T once its page has loaded; after 20 s it closes
+        /// that window instead, so a broken job fails the test rather than hanging it.</summary>
+        private static void On<T>(Func<T, Browser, bool> p_step) where T : Form
+        {
+            var deadline = DateTime.Now.AddSeconds(20);
+            Page.Play(() =>
+            {
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                var view = form?.Controls.OfType<WinFormsBrowserView>().FirstOrDefault();
+                if (DateTime.Now > deadline)
+                {
+                    form?.Close();
+                    return true;
+                }
+                return view != null && view.Browser.Loads.Count > 0 && p_step(form, view.Browser);
+            });
+        }
+
+        /// <summary>The page's OK on the next progress window once it shows its finish.</summary>
+        private static void CloseProgressWhenFinished()
+        {
+            On<TaltaTor.BrowseContent.ProgressBar>((form, page) =>
+            {
+                if (!page.Scripts.Any(s => s.StartsWith("setFinished")))
+                {
+                    return false;
+                }
+                page.CallFunction("extProgressDialogOkClick");
+                return true;
+            });
+        }
+    }
+}
