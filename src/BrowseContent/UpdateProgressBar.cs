@@ -1000,21 +1000,19 @@ namespace TaltaTor.BrowseContent
                     UpdateBOItem updateBOItem2 = selectForUpdate.SelectedUpdateItems[text3];
                     if (!updateBOItem2.UpdateAll)
                     {
-                        // The lookup uses the bare guid, but keys of m_docBOFamilies start with
-                        // the name, so this lookup matches only if a key is exactly the guid.
-                        if (!m_docBOFamilies.ContainsKey(text3) || m_selectedBOFamilies.Contains(m_docBOFamilies[text3].Family))
+                        if (!m_docBOFamilies.ContainsKey(key3) || m_selectedBOFamilies.Contains(m_docBOFamilies[key3].Family))
                         {
                             continue;
                         }
-                        Family family = m_docBOFamilies[text3].Family;
-                        ElementType elementType = m_docBOFamilies[text3].ElementType;
+                        Family family = m_docBOFamilies[key3].Family;
+                        ElementType elementType = m_docBOFamilies[key3].ElementType;
                         if (family != null)
                         {
                             m_selectedBOFamilies.Add(family);
                         }
                         else if (elementType != null)
                         {
-                            m_selectedBOElementTypes.Add(m_docBOFamilies[text3].ElementType);
+                            m_selectedBOElementTypes.Add(m_docBOFamilies[key3].ElementType);
                         }
                         continue;
                     }
