@@ -25,7 +25,7 @@ namespace DotNetBrowser.WinForms
         {
             Browser = browser;
             Dock = DockStyle.Fill;
-            m_address = new Label { Dock = DockStyle.Top, AutoSize = false, Text = browser.URL };
+            m_address = new Label { Dock = DockStyle.Top, AutoSize = false, UseMnemonic = false, Text = browser.URL };
             Controls.Add(m_address);
             browser.StatusChangedEvent += Browser_StatusChangedEvent;
         }
