@@ -1,4 +1,4 @@
-// Stands in for DotNetBrowser (the Chromium renderer): nothing is fetched or drawn; tests play the page.
+// Stands in for DotNetBrowser (the Chromium renderer): nothing is fetched or drawn; tests and the Revit host play the page.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +17,7 @@ namespace DotNetBrowser
         }
     }
 
-    /// <summary>A page-less browser: loads set the address and raise the events; tests play the page.</summary>
+    /// <summary>A page-less browser: loads set the address and raise the events; tests and the host play the page.</summary>
     public class Browser : IDisposable
     {
         private readonly Dictionary<string, BrowserFunction> m_registered = new Dictionary<string, BrowserFunction>();
@@ -33,6 +33,12 @@ namespace DotNetBrowser
             Scripts = new List<string>();
             Loads = new List<LoadURLParams>();
         }
+
+        /// <summary>Host side: raised for every browser at each load asked for (sender: the browser).</summary>
+        public static event EventHandler<LoadURLParams> LoadAsked;
+
+        /// <summary>Host side: raised for every browser at each script the add-in runs on its page (sender: the browser).</summary>
+        public static event EventHandler<string> ScriptRun;
 
         /// <summary>Raised once per load, when it finishes.</summary>
         public event EventHandler<StatusEventArgs> StatusChangedEvent;
@@ -67,6 +73,9 @@ namespace DotNetBrowser
         /// <summary>Test side: every load asked for, in order (post data and headers included).</summary>
         public List<LoadURLParams> Loads { get; private set; }
 
+        /// <summary>Page side: true from a load asked for until its events have been raised.</summary>
+        public bool Loading { get; private set; }
+
         /// <summary>Loads an address with a GET.</summary>
         public void LoadURL(string url)
         {
@@ -78,6 +87,7 @@ namespace DotNetBrowser
         {
             Loads.Add(loadParams);
             URL = loadParams.URL;
+            LoadAsked?.Invoke(this, loadParams);
             if (m_disposed)
             {
                 return;
@@ -89,6 +99,7 @@ namespace DotNetBrowser
                 m_loadTimer.Tick += LoadTimer_Tick;
             }
 
+            Loading = true;
             m_loadTimer.Stop();
             m_loadTimer.Start();
         }
@@ -103,6 +114,7 @@ namespace DotNetBrowser
 
             // A new page has a new window: properties the add-in set on the old one are gone.
             m_window = new JSObject();
+            Loading = false;
             var url = URL;
             StatusChangedEvent?.Invoke(this, new StatusEventArgs(url));
             FinishLoadingFrameEvent?.Invoke(this, new FinishLoadingEventArgs(url));
@@ -119,12 +131,14 @@ namespace DotNetBrowser
         public void ExecuteJavaScript(string javaScript)
         {
             Scripts.Add(javaScript);
+            ScriptRun?.Invoke(this, javaScript);
         }
 
         /// <summary>Records the script; "window" gives the page's window object, anything else undefined.</summary>
         public JSValue ExecuteJavaScriptAndReturnValue(string javaScript)
         {
             Scripts.Add(javaScript);
+            ScriptRun?.Invoke(this, javaScript);
             return javaScript?.Trim().TrimEnd(';') == "window" ? m_window : JSValue.Undefined;
         }
 

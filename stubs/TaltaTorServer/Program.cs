@@ -11,7 +11,11 @@ var app = builder.Build();
 string dataDir = builder.Configuration["DataDir"] ?? Path.Combine(AppContext.BaseDirectory, "data");
 int tokenLifetime = builder.Configuration.GetValue("TokenLifetimeSeconds", 3600);
 var catalogue = Catalogue.Load(Path.Combine(dataDir, "catalogue.json"));
-var tokens = new ConcurrentDictionary<string, DateTime>();
+// Issued tokens are kept in TokenFile (start.sh: its state folder), so they outlive a restart as a sign-in service's do.
+string tokenFile = builder.Configuration["TokenFile"];
+var tokens = new ConcurrentDictionary<string, DateTime>(tokenFile != null && File.Exists(tokenFile)
+    ? JsonConvert.DeserializeObject<Dictionary<string, DateTime>>(File.ReadAllText(tokenFile)).Where(t => t.Value > DateTime.UtcNow)
+    : Enumerable.Empty<KeyValuePair<string, DateTime>>());
 
 // Every API call needs a bearer this server issued and that has not expired.
 app.Use(async (context, next) =>
@@ -42,6 +46,13 @@ app.MapPost("/account/connect/token", async (HttpRequest request) =>
     }
     string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24)).ToLowerInvariant();
     tokens[token] = DateTime.UtcNow.AddSeconds(tokenLifetime);
+    if (tokenFile != null)
+    {
+        lock (tokens)
+        {
+            File.WriteAllText(tokenFile, JsonConvert.SerializeObject(tokens.Where(t => t.Value > DateTime.UtcNow).ToDictionary(t => t.Key, t => t.Value)));
+        }
+    }
     return Json(new { access_token = token, expires_in = tokenLifetime, token_type = "Bearer" });
 });
 

@@ -7,8 +7,8 @@
 #                                Config.Instance.CadSettingsFolder) also write backend.txt there.
 #   start.sh stop                stop the server started for $TALTATOR_PORT (same as stop.sh).
 #
-# Environment: TALTATOR_PORT (default 5443), TALTATOR_STATE_DIR (certificate, PID and log files;
-# default /var/tmp/taltator-server), TALTATOR_SETTINGS_DIR (instead of SETTINGS_FOLDER).
+# Environment: TALTATOR_PORT (default 5443), TALTATOR_STATE_DIR (certificate, PID, log and issued-token
+# files; default /var/tmp/taltator-server), TALTATOR_SETTINGS_DIR (instead of SETTINGS_FOLDER).
 # Needs: the .NET 10 SDK, openssl, ca-certificates, ca-certificates-mono (Mono then trusts the
 # certificate, for the host name localhost only), curl; root for update-ca-certificates.
 set -euo pipefail
@@ -18,6 +18,7 @@ port="${TALTATOR_PORT:-5443}"
 state="${TALTATOR_STATE_DIR:-/var/tmp/taltator-server}"
 pidfile="$state/server-$port.pid"
 logfile="$state/server-$port.log"
+tokenfile="$state/tokens-$port.json"
 crt="$state/localhost.crt"
 key="$state/localhost.key"
 probe="https://localhost:$port/app/cad/v1/featuredbrands/Revit"
@@ -91,7 +92,7 @@ rm -f "$pidfile"
 dotnet build "$here/TaltaTorServer.csproj" -c Release --nologo -v quiet > "$state/build.log" 2>&1 \
     || { cat "$state/build.log"; exit 1; }
 nohup dotnet "$here/bin/Release/net10.0/TaltaTorServer.dll" --urls "https://localhost:$port" \
-    --Kestrel:Certificates:Default:Path="$crt" --Kestrel:Certificates:Default:KeyPath="$key" \
+    --Kestrel:Certificates:Default:Path="$crt" --Kestrel:Certificates:Default:KeyPath="$key" --TokenFile="$tokenfile" \
     > "$logfile" 2>&1 < /dev/null &
 echo $! > "$pidfile"
 

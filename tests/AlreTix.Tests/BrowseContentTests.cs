@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -104,6 +105,39 @@ namespace AlreTix.Tests
         }
 
         [Fact]
+        public void NextBrowseSignsInAtTheProductPageTheLastBrowseWentTo()
+        {
+            const string product = "https://localhost:5443/products/tt-table";
+            Page.Play(() =>
+            {
+                var page = Page.Find("execute");
+                if (page == null || page.Loading)
+                {
+                    return false;
+                }
+                if (page.URL != product)
+                {
+                    page.LoadURL(product);
+                    return false;
+                }
+                page.CallFunction("execute", _kFiles + "TT_Table.rfa", "TT_Table.rfa", "", "");
+                return true;
+            });
+            Browse(_kEmptyProject, null, null);
+
+            Browser next = null;
+            Page.Play(() =>
+            {
+                next = Page.Find("execute");
+                Application.OpenForms.OfType<ContentBrowser>().FirstOrDefault()?.Close();
+                return next != null;
+            });
+            Browse(_kEmptyProject, null, null);
+
+            Assert.Contains("&redirect=" + product, WebUtility.UrlDecode(next.Loads.Single().PostData));
+        }
+
+        [Fact]
         public void TypeCatalogueFiltersNarrowTheTypesAndCancellingOneKeepsTheOthers()
         {
             var path = Path.Combine(RevitSession.TempFolder(), "T.txt");
@@ -125,13 +159,16 @@ namespace AlreTix.Tests
         }
 
         /// <summary>
-        /// Runs the browse command on the project while the page calls execute with the catalogue's files;
-        /// gives the document afterwards.
+        /// Runs the browse command on the project while the page calls execute with the catalogue's files (with no
+        /// model, the test plays the page); gives the document afterwards.
         /// </summary>
         private static Document Browse(string p_project, string p_model, string p_additional)
         {
             var data = RevitSession.Open(p_project);
-            Page.Call("execute", _kFiles + p_model, p_model, p_additional == "" ? "" : _kFiles + p_additional, p_additional);
+            if (p_model != null)
+            {
+                Page.Call("execute", _kFiles + p_model, p_model, p_additional == "" ? "" : _kFiles + p_additional, p_additional);
+            }
             string message;
             Assert.Equal(Result.Succeeded, RevitSession.Run(new BrowseContentExecute(), data, out message));
             return data.Application.ActiveUIDocument.Document;

@@ -1,10 +1,11 @@
 // Stand-in for the Revit program (Revit.exe): reads the add-in manifest beside it, starts the add-in, opens a project,
-// runs one command the way a ribbon button does, shuts the add-in down, saves the project and prints it.
+// runs the commands given in turn the way ribbon buttons do, shuts the add-in down, saves the project and prints it.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -17,17 +18,23 @@ namespace Autodesk.Revit.Host
     {
         private const string Manifest = "TaltaTor.addin";
 
-        /// <summary>RevitHost.exe &lt;project&gt; &lt;command class or short name&gt; [--SaveAs &lt;file&gt;]</summary>
+        /// <summary>RevitHost.exe &lt;project&gt; &lt;command class or short name&gt; [&lt;command&gt; ...] [--SaveAs &lt;file&gt;]</summary>
         [STAThread]
         private static int Main(string[] args)
         {
-            if ((args.Length != 2 && !(args.Length == 4 && args[2] == "--SaveAs")) || !File.Exists(args[0]))
+            int saveAsAt = Array.IndexOf(args, "--SaveAs");
+            string[] commands = args.Skip(1).Take((saveAsAt < 0 ? args.Length : saveAsAt) - 1).ToArray();
+            if (commands.Length == 0 || (saveAsAt >= 0 && saveAsAt != args.Length - 2) || !File.Exists(args[0]))
             {
-                Console.Error.WriteLine("usage: RevitHost.exe <project.rvt> <command class or short name> [--SaveAs <file>]");
+                Console.Error.WriteLine("usage: RevitHost.exe <project.rvt> <command class or short name> [<command> ...] [--SaveAs <file>]");
                 return 2;
             }
             string project = Path.GetFullPath(args[0]);
-            string saveAs = args.Length == 4 ? Path.GetFullPath(args[3]) : project;
+            string saveAs = saveAsAt >= 0 ? Path.GetFullPath(args[args.Length - 1]) : project;
+
+            // Revit's main window fills the primary screen; the add-in centres its windows on it.
+            RECT mainWindow = new RECT(System.Windows.Forms.Screen.PrimaryScreen.Bounds);
+            DeclareMainWindow(ref mainWindow);
 
             RevitApplication application = new RevitApplication();
             UIControlledApplication controlled = new UIControlledApplication(application);
@@ -42,26 +49,11 @@ namespace Autodesk.Revit.Host
             Document document = uiApplication.OpenAndActivateDocument(project).Document;
             Console.WriteLine("opened " + project + ", selection: " + string.Join(", ", uiApplication.ActiveUIDocument.Selection.GetElementIds()));
 
-            Type commandType = FindCommand(assemblies, args[1]);
-            Result result = Result.Failed;
-            if (commandType == null)
+            Windows.Watch();
+            bool succeeded = true;
+            foreach (string name in commands)
             {
-                Console.WriteLine("no command class " + args[1] + " in the add-ins of " + Manifest);
-            }
-            else
-            {
-                Windows.Watch();
-                string message = string.Empty;
-                try
-                {
-                    IExternalCommand command = (IExternalCommand)Activator.CreateInstance(commandType);
-                    result = command.Execute(new ExternalCommandData { Application = uiApplication }, ref message, new ElementSet());
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine(commandType.FullName + ".Execute threw " + e);
-                }
-                Console.WriteLine(commandType.FullName + ": " + result + (string.IsNullOrEmpty(message) ? string.Empty : ", message: " + message));
+                succeeded &= Run(FindCommand(assemblies, name), name, uiApplication);
             }
 
             foreach (IExternalApplication addIn in addIns)
@@ -71,7 +63,52 @@ namespace Autodesk.Revit.Host
             document.SaveAs(saveAs);
             Console.WriteLine("saved " + saveAs);
             ProjectPrinter.Print(document);
-            return result == Result.Succeeded ? 0 : 1;
+            return succeeded ? 0 : 1;
+        }
+
+        /// <summary>Runs a command as its ribbon button does and reports its result; true when it succeeded.</summary>
+        private static bool Run(Type commandType, string name, UIApplication uiApplication)
+        {
+            if (commandType == null)
+            {
+                Console.WriteLine("no command class " + name + " in the add-ins of " + Manifest);
+                return false;
+            }
+            Result result = Result.Failed;
+            string message = string.Empty;
+            try
+            {
+                IExternalCommand command = (IExternalCommand)Activator.CreateInstance(commandType);
+                result = command.Execute(new ExternalCommandData { Application = uiApplication }, ref message, new ElementSet());
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(commandType.FullName + ".Execute threw " + e);
+            }
+            Console.WriteLine(commandType.FullName + ": " + result + (string.IsNullOrEmpty(message) ? string.Empty : ", message: " + message));
+            return result == Result.Succeeded;
+        }
+
+        /// <summary>Tells the user32 replacement (beside the add-in) the rectangle of Revit's main window.</summary>
+        [DllImport("user32.dll")]
+        private static extern void DeclareMainWindow(ref RECT rect);
+
+        /// <summary>A window rectangle as user32 gives it: left, top, right, bottom.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct RECT
+        {
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
+
+            public RECT(System.Drawing.Rectangle bounds)
+            {
+                Left = bounds.Left;
+                Top = bounds.Top;
+                Right = bounds.Right;
+                Bottom = bounds.Bottom;
+            }
         }
 
         /// <summary>Loads the assemblies of the manifest's add-ins (paths relative to it) and creates its applications.</summary>
