@@ -99,9 +99,9 @@ namespace TaltaTor.BrowseContent
 			if (param != null)
 			{
 				var ed = param as Autodesk.Revit.DB.ExternalDefinition;
-				// A definition whose GUID differs from the expected one is deleted from the file
-				// and recreated, so the same name always maps to the GUID from p_parameter.
-				if (ed != null && ed.GUID != p_parameter.GetGuid())
+				// A definition whose GUID differs from the one p_parameter gives is deleted from the file
+				// and recreated, so the same name always maps to that GUID.
+				if (ed != null && p_parameter.GetGuid() != Guid.Empty && ed.GUID != p_parameter.GetGuid())
 				{
 					TaltaTor.Library.ParameterUtils.DeleteSharedParameter(file, ed.GUID.ToString());
 					param = p_definitionGroup.Definitions.ACCreate(p_parameter.RevitName, ACHelper.GetParameterType(p_parameter), true, p_paramModel, p_parameter.GetGuid());
@@ -295,7 +295,7 @@ namespace TaltaTor.BrowseContent
 				paramValue = string.Empty;
 			}
 
-			if (p_familyParameter.CanAssignFormula)
+			if (p_familyParameter.CanAssignFormula && GetParameterType(p_parameter) != ParameterType.YesNo)
             {
                 try
                 {

@@ -48,6 +48,7 @@ namespace AlreTix.Tests
             Assert.Equal("3", chair.LookupParameter("Edition number").AsString());
             Assert.Equal(1.5748, chair.LookupParameter("Seat height").AsDouble(), 4);
             Assert.Equal("TaltaTor Furniture", chair.LookupParameter("Manufacturer name").AsString());
+            Assert.Equal(1, chair.LookupParameter("Stackable").AsInteger());
             Assert.Contains("\"productguid\":\"" + ChairGuid + "\",\"isupdated\":true", result);
         }
 
@@ -85,7 +86,9 @@ namespace AlreTix.Tests
             var chair = Symbol(data);
             Assert.Equal("A", chair.LookupParameter("AcousticClass").AsString());
             Assert.Equal(0.85, chair.LookupParameter("SoundAbsorption").AsDouble(), 4);
+            Assert.Equal("https://www.taltator.com/docs/tt-chair-acoustics.pdf", chair.LookupParameter("AcousticReport").AsString());
             Assert.Null(chair.LookupParameter("InternalNote"));
+            Assert.Equal(2, chair.LookupParameter("AcousticsBOPCEditionNumber").AsInteger());
             Assert.Contains("\"productguid\":\"" + ChairGuid + "\",\"clouds\":[{\"id\":101,\"isupdated\":true", result);
         }
 
@@ -103,7 +106,7 @@ namespace AlreTix.Tests
                 {
                     return false;
                 }
-                page.CallFunction("extAddBOPC", 101);
+                page.CallFunction("extAddBOPC", 102);
                 return true;
             });
             CloseProgressWhenFinished();
@@ -113,9 +116,9 @@ namespace AlreTix.Tests
                 {
                     return false;
                 }
-                page.CallFunction("extLinkBOPC", 101);
+                page.CallFunction("extLinkBOPC", 102);
                 linked = stored().IsLinked;
-                page.CallFunction("extUnlinkBOPC", 101);
+                page.CallFunction("extUnlinkBOPC", 102);
                 unlinked = stored().IsLinked;
                 form.Close();
                 return true;
@@ -123,13 +126,14 @@ namespace AlreTix.Tests
 
             RevitSession.Run(new BrowseBOPC(), data, out _);
 
-            Assert.Equal("Acoustics", stored().Name);
+            Assert.Equal("Sustainability", stored().Name);
             Assert.True(linked);
             Assert.False(unlinked);
             var chair = Symbol(data);
-            Assert.Equal("A", chair.LookupParameter("AcousticClass").AsString());
-            Assert.Equal("https://www.taltator.com/docs/tt-chair-acoustics.pdf", chair.LookupParameter("AcousticReport").AsString());
-            Assert.Null(chair.LookupParameter("InternalNote"));
+            Assert.Equal(12.3, chair.LookupParameter("CarbonFootprint").AsDouble(), 4);
+            Assert.Equal(1, chair.LookupParameter("EpdAvailable").AsInteger());
+            Assert.Equal(5, chair.LookupParameter("SustainabilityBOPCEditionNumber").AsInteger());
+            Assert.Equal("Meeting room", doc.GetElement(new ElementId(12)).LookupParameter("InstalledIn").AsString());
         }
 
         [Fact]
