@@ -38,7 +38,7 @@ namespace TaltaTor.BrowseContent
                 cmdUrl += prodguid;
 
                 ACBOPCClouds clouds = getBOPCClouds(m_firstSelFInst.Symbol.Family);
-                if (clouds == null) return cmdUrl;
+                if (clouds == null) return string.IsNullOrEmpty(prodguid) ? null : cmdUrl;
                 for (int i = 0; i < clouds.Items.Count; i++)
                 {
                     ACBOPCCloud cloud = clouds.Items[i];
@@ -52,7 +52,7 @@ namespace TaltaTor.BrowseContent
                 cmdUrl += prodguid;
 
                 ACBOPCClouds clouds = getBOPCClouds(m_firstSelElemType);
-                if (clouds == null) return cmdUrl;
+                if (clouds == null) return string.IsNullOrEmpty(prodguid) ? null : cmdUrl;
                 for (int i = 0; i < clouds.Items.Count; i++)
                 {
                     ACBOPCCloud cloud = clouds.Items[i];
@@ -180,10 +180,11 @@ namespace TaltaTor.BrowseContent
                     double progressDelta = (double)80 / CloudProperties.BOPCPropertyList.Count(); ;
                     double finalprogressValue;
 
-                    SetorUpdateCloudPropertiesBOPC(m_firstSelFInst.Symbol.Family, famDoc, CloudProperties, progressbar, progressBase, progressDelta, out finalprogressValue);
+                    uint setResult = SetorUpdateCloudPropertiesBOPC(m_firstSelFInst.Symbol.Family, famDoc, CloudProperties, progressbar, progressBase, progressDelta, out finalprogressValue);
 
-                    if (progressbar.IsClosed())
+                    if (progressbar.IsClosed() || setResult != 0)
                     {
+                        famDoc.Close(false);
                         trans.RollBack();
                     }
                     else
@@ -214,9 +215,9 @@ namespace TaltaTor.BrowseContent
                 {
                     trans.Start("Set or update Properties");
 
-                    SetorUpdateCloudPropertiesBOPC(m_firstSelElemType, CloudProperties, progressbar, progressBase, progressDelta, out finalprogressValue);
+                    uint setResult = SetorUpdateCloudPropertiesBOPC(m_firstSelElemType, CloudProperties, progressbar, progressBase, progressDelta, out finalprogressValue);
 
-                    if (progressbar.IsClosed())
+                    if (progressbar.IsClosed() || setResult != 0)
                     {
                         trans.RollBack();
                     }
@@ -559,8 +560,8 @@ namespace TaltaTor.BrowseContent
                     if (findbopcProperty != null)
                     {
                         ACBOPCStoredParameter storedPara = new ACBOPCStoredParameter();
-                        storedPara.Name = findbopcProperty.Name;
-                        storedPara.Value = findbopcProperty.Value;
+                        storedPara.Name = p.Definition.Name;
+                        storedPara.Value = p.AsString();
                         storedPara.Type = findbopcProperty.Type;
                         para.ParamValues.Add(storedPara.Name, storedPara);
                     }
@@ -598,8 +599,8 @@ namespace TaltaTor.BrowseContent
                 if (findbopcProperty != null)
                 {
                     ACBOPCStoredParameter storedPara = new ACBOPCStoredParameter();
-                    storedPara.Name = findbopcProperty.Name;
-                    storedPara.Value = findbopcProperty.Value;
+                    storedPara.Name = p.Definition.Name;
+                    storedPara.Value = p.AsString();
                     storedPara.Type = findbopcProperty.Type;
                     para.ParamValues.Add(storedPara.Name, storedPara);
                 }
@@ -689,7 +690,7 @@ namespace TaltaTor.BrowseContent
                                 familyMgr.Set(p, value.ToDouble());
                                 break;
                             case StorageType.Integer:
-                                familyMgr.Set(p, Convert.ToInt64(value));
+                                familyMgr.Set(p, Convert.ToInt32(value));
                                 break;
                             default:
                                 break;
@@ -755,6 +756,7 @@ namespace TaltaTor.BrowseContent
         private static uint SetorUpdateCloudPropertiesBOPC(Family p_family, Document p_famDoc, ACBOPCProperties p_bopcProps, IProgressBar p_progressBar, double p_progressValue, double p_progressDelta, out double p_progressValueEnd)
         {
             double progressValue = p_progressValue;
+            uint ret = 0;
 
             using (Transaction trans = new Transaction(p_famDoc, "SetorUpdateCloudPropertiesProperties"))
             {
@@ -862,11 +864,12 @@ namespace TaltaTor.BrowseContent
                                 }
                             }
                         }
-                        catch { }
+                        catch { ret = 1; }
                     }
                 }
                 catch (Exception)
                 {
+                    ret = 1;
                 }
 
                 trans.Commit();
@@ -874,7 +877,7 @@ namespace TaltaTor.BrowseContent
 
             p_progressValueEnd = progressValue;
 
-            return 0;
+            return ret;
         }
 
         private static uint SetorUpdateCloudPropertiesBOPC(ElementType p_elemType, ACBOPCProperties p_bopcProps, IProgressBar p_progressBar, double p_progressValue, double p_progressDelta, out double p_progressValueEnd)
@@ -882,6 +885,7 @@ namespace TaltaTor.BrowseContent
             ICollection<Element> instances = ACHelper.GetInstances(p_elemType.Document, p_elemType);
 
             double progressValue = p_progressValue;
+            uint ret = 0;
 
             DefinitionGroup definitionGroup = ACHelper.SetSharedParametersFileAndCreateGroupIfDoesNotExist(p_elemType.Document);
             var definitions = definitionGroup.Definitions;
@@ -980,11 +984,12 @@ namespace TaltaTor.BrowseContent
             }
             catch (Exception)
             {
+                ret = 1;
             }
 
             p_progressValueEnd = progressValue;
 
-            return 0;
+            return ret;
         }
 
         private static void ReloadLibrary(string p_pathName)

@@ -228,7 +228,7 @@ namespace TaltaTor.BrowseContent
 				switch (GetParameterType(p_parameter))
 				{
 					case ParameterType.URL:
-						string existingValue = param.AsString();
+						string existingValue = param.AsString() ?? string.Empty;
 						if (existingValue.StartsWith("http"))
 						{
 							var schIndex = existingValue.IndexOf("//");
@@ -246,12 +246,10 @@ namespace TaltaTor.BrowseContent
 								newValue = newValue.Substring(schIndex + 2);
 							}
 						}
-						// AsString can return null on an empty parameter, which makes StartsWith
-						// above throw.
 						needToSet = !existingValue.Equals(newValue);
 						break;
 					case ParameterType.Text:
-						needToSet = param.AsString().Equals(p_parameter.BIMParameterValue) == false;
+						needToSet = (param.AsString() ?? string.Empty).Equals(p_parameter.BIMParameterValue) == false;
 						break;
 					case ParameterType.Length:
 						needToSet = param.AsDouble().EQ(p_parameter.BIMParameterValue.ToDouble()) == false;
@@ -352,7 +350,7 @@ namespace TaltaTor.BrowseContent
 						p_familyManager.Set(p_familyParameter, paramValue.ToDouble());
 						break;
 					case ParameterType.Integer:
-						p_familyManager.Set(p_familyParameter, Convert.ToInt64(paramValue, System.Globalization.CultureInfo.InvariantCulture));
+						p_familyManager.Set(p_familyParameter, Convert.ToInt32(paramValue, System.Globalization.CultureInfo.InvariantCulture));
 						break;
 					case ParameterType.YesNo:
 						p_familyManager.Set(p_familyParameter, Convert.ToBoolean(paramValue) ? 1 : 0);
@@ -789,10 +787,7 @@ namespace TaltaTor.BrowseContent
 			FilteredElementIterator iterator = col.OfClass(typeof(T)).GetElementIterator();
 			while (iterator.MoveNext())
 			{
-				// Convert.ChangeType needs IConvertible, which Revit elements do not implement, so
-				// T other than the element's own type throws here.
-				T element = (T)Convert.ChangeType(iterator.Current, typeof(T));
-				if (element != null) { list.Add(element); }
+				if (iterator.Current is T element) { list.Add(element); }
 			}
 			return list;
 		}

@@ -32,7 +32,7 @@ namespace TaltaTor.BrowseContent
             string xmlFile = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + "\\SupportingFiles\\RibbonCommands.xml";
             if (File.Exists(xmlFile))
             {
-                using (FileStream fs = new FileStream(xmlFile, FileMode.Open))
+                using (FileStream fs = new FileStream(xmlFile, FileMode.Open, FileAccess.Read))
                 {
                     appstore = new AppStore();
                     XmlDocument xmlDoc = new XmlDocument();

@@ -109,7 +109,10 @@ namespace TaltaTor.BrowseContent
 			};
 			// This is a shallow copy. The list is new, but the BOPCProperty objects are shared
 			// with the original.
-			copy.BOPCPropertyList.AddRange(BOPCPropertyList);
+			if (BOPCPropertyList != null)
+			{
+				copy.BOPCPropertyList.AddRange(BOPCPropertyList);
+			}
 			// Return the copy
 			return copy;
 		}
@@ -158,7 +161,7 @@ namespace TaltaTor.BrowseContent
 
 			var p_par = new ExternalDefinitionCreationOptions(p_name, p_type);
 
-			p_par.Visible = true;
+			p_par.Visible = p_visible;
 
 			// With an empty GUID, no GUID is set on the creation options.
 			if (guid != Guid.Empty)

@@ -139,7 +139,7 @@ namespace TaltaTor.BrowseContent
         /// <summary>
         /// Builds a call such as f('a',3) from the arguments. String arguments are wrapped in
         /// single quotes without escaping, so a quote inside one breaks the script. With no
-        /// arguments, Remove gets -1 and throws.
+        /// arguments the call is f().
         /// </summary>
         public override object InvokeScript(string scriptName, object[] args)
         {
@@ -152,12 +152,15 @@ namespace TaltaTor.BrowseContent
                 }
                 else
                 {
-                    // Non-string arguments use ToString with the current culture, so a double can
-                    // come out with a comma as decimal separator.
-                    js = js + arg.ToString() + ",";
+                    // Non-string arguments are written with the invariant culture, so a double
+                    // keeps its point as decimal separator.
+                    js = js + Convert.ToString(arg, System.Globalization.CultureInfo.InvariantCulture) + ",";
                 }
             }
-            js = js.Remove(js.Length - 1);
+            if (js.Length > 0)
+            {
+                js = js.Remove(js.Length - 1);
+            }
 
             var script = String.Format("{0}({1});", scriptName, js);
             m_browserView.Browser.ExecuteJavaScript(script);

@@ -108,9 +108,10 @@ namespace TaltaTor.BrowseContent
                                             }
                                             t.Commit();
                                         }
-                                        catch
+                                        catch (Exception ex)
                                         {
                                             t.RollBack();
+                                            new ErrorDialog() { Message = ex.Message }.Display();
                                         }
                                     }
                                     try

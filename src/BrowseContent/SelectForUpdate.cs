@@ -92,7 +92,7 @@ namespace TaltaTor.BrowseContent
                     bim_ids += ";";
 
                 }
-                bim_ids.TrimEnd(';');
+                bim_ids = bim_ids.TrimEnd(';');
             }
             else
             {

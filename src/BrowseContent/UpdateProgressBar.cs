@@ -243,7 +243,7 @@ namespace TaltaTor.BrowseContent
         /// Saves or closes each edited family document and loads it back into the project, which
         /// takes the progress from 90 to 100. m_famDocs and m_families are filled together in the
         /// same order, so index num of one matches the other. After a stop, every remaining item is
-        /// marked "Cancelled" and is not reloaded.
+        /// marked "Cancelled", and its document is closed without saving and not reloaded.
         /// </summary>
         private void Complete()
         {
@@ -264,6 +264,7 @@ namespace TaltaTor.BrowseContent
                 num++;
                 if (m_stop)
                 {
+                    famDoc.Close(false);
                     string productGuid = ACHelper.GetProductGuid(m_doc, m_families[num]);
                     if (m_updateBOPC)
                     {
@@ -490,16 +491,17 @@ namespace TaltaTor.BrowseContent
             {
                 return;
             }
-            // All element-type changes are committed together. An exception for one type is
-            // swallowed, so that type is skipped and gets no result entry.
+            // All element-type changes are committed together. An exception for one type gives that
+            // type's result its error, and the run goes on with the next type.
             using (Transaction transaction = new Transaction(m_doc))
             {
                 transaction.Start("Update System Parameters");
                 foreach (ElementType selectedBOElementType in m_selectedBOElementTypes)
                 {
+                    string productGuid2 = null;
                     try
                     {
-                        string productGuid2 = ACHelper.GetProductGuid(selectedBOElementType);
+                        productGuid2 = ACHelper.GetProductGuid(selectedBOElementType);
                         if (productGuid2 == null)
                         {
                             StepProgress();
@@ -521,8 +523,15 @@ namespace TaltaTor.BrowseContent
                         StepProgress();
                         num++;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        if (productGuid2 != null && !m_productUpdateResultList.ContainsKey(productGuid2))
+                        {
+                            m_productUpdateResultItem.error = ex.Message;
+                            m_productUpdateResultList.Add(productGuid2, m_productUpdateResultItem);
+                        }
+                        StepProgress();
+                        num++;
                     }
                 }
                 transaction.Commit();
@@ -531,8 +540,8 @@ namespace TaltaTor.BrowseContent
 
         /// <summary>
         /// m_selectedBOPCs holds one entry per property-set cloud, and entries of the same family
-        /// follow each other. Cloud ids are gathered until the family changes, and then that family
-        /// is opened and updated once with all its ids.
+        /// or element type follow each other. Cloud ids are gathered until the family or type
+        /// changes, and then that family is opened, or that type changed, once with all its ids.
         /// </summary>
         private void DoUpdateBOPC()
         {
@@ -549,7 +558,7 @@ namespace TaltaTor.BrowseContent
             ElementType elementType = null;
             foreach (UpdateBOItem selectedBOPC in m_selectedBOPCs)
             {
-                if ((object)selectedBOPC.Family != family)
+                if (selectedBOPC.Family?.Id != family?.Id)
                 {
                     if (family != null)
                     {
@@ -559,6 +568,7 @@ namespace TaltaTor.BrowseContent
                             m_famDocs.Add(document);
                             m_families.Add(family);
                             p_productGuid = ACHelper.GetProductGuid(m_doc, family);
+                            AddBopcResult(p_productGuid, p_cloudIds);
                             if (!m_stop)
                             {
                                 ACBOPCManager.UpdateCloudPropertiesBOPC(family, document, p_productGuid, p_cloudIds, this);
@@ -569,8 +579,14 @@ namespace TaltaTor.BrowseContent
                     family = selectedBOPC.Family;
                     p_productGuid = selectedBOPC.ProductGuid;
                 }
-                if ((object)selectedBOPC.ElementType != elementType)
+                if (selectedBOPC.ElementType?.Id != elementType?.Id)
                 {
+                    if (elementType != null && p_cloudIds.Count != 0 && !m_stop)
+                    {
+                        AddBopcResult(ACHelper.GetProductGuid(elementType), p_cloudIds);
+                        ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, ACHelper.GetProductGuid(elementType), p_cloudIds, this);
+                        p_cloudIds = new List<int>();
+                    }
                     elementType = selectedBOPC.ElementType;
                     p_productGuid = selectedBOPC.ProductGuid;
                 }
@@ -585,8 +601,7 @@ namespace TaltaTor.BrowseContent
                 }
                 num++;
             }
-            // Handles the last family group, which the loop never closes. Only this group gets an
-            // entry in m_bopcUpdateResultList.
+            // Handles the last family group, which the loop never closes.
             if (family != null)
             {
                 Document document2 = m_doc.EditFamily(family);
@@ -602,10 +617,10 @@ namespace TaltaTor.BrowseContent
                     }
                 }
             }
-            // For element types the ids gathered last, and the guid held last, are passed
-            // together.
+            // Handles the last element type group in the same way.
             if (elementType != null && !m_stop)
             {
+                AddBopcResult(p_productGuid, p_cloudIds);
                 ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, p_productGuid, p_cloudIds, this);
             }
         }
@@ -626,7 +641,7 @@ namespace TaltaTor.BrowseContent
                 cloudUpdateResultItem.isupdated = true;
                 m_bopcUpdateResultItem.clouds.Add(cloudUpdateResultItem);
             }
-            if (!m_stop)
+            if (!m_stop && !m_bopcUpdateResultList.ContainsKey(p_productGuid))
             {
                 m_bopcUpdateResultList.Add(p_productGuid, m_bopcUpdateResultItem);
             }

@@ -73,11 +73,13 @@ namespace TaltaTor.BrowseContent
         private static string GetIEVersion(string p_key)
         {
             const string REG_KEY = @"Software\Microsoft\Internet Explorer";
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(REG_KEY);
-            if (key == null) return null;
-            string version = key.GetValue(p_key) as string;
-            if (version == null) return null;
-            return version.Trim();
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(REG_KEY))
+            {
+                if (key == null) return null;
+                string version = key.GetValue(p_key) as string;
+                if (version == null) return null;
+                return version.Trim();
+            }
         }
 
         /// <summary>

@@ -103,8 +103,7 @@ namespace TaltaTor.Library
       // display string with units.
       try
       {
-        param.SetValueString(value);
-        return true;
+        return param.SetValueString(value);
       }
       catch (Exception)
       {

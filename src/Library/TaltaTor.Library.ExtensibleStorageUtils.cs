@@ -9,18 +9,23 @@ namespace TaltaTor.Library
     {
         /// <summary>
         /// Builds a public one-field string schema, named after the field and tagged with
-        /// Config.Vendor, and stores value on elem. Changing an element needs an open Revit
-        /// transaction, and the entity replaces any earlier one of the same schema.
+        /// Config.Vendor, unless the session already has the schema of that guid, and stores value
+        /// on elem. Changing an element needs an open Revit transaction, and the entity replaces
+        /// any earlier one of the same schema.
         /// </summary>
         public static void SetDataToElement(Element elem, string fieldName, string value, Guid guid, string documentation)
         {
-            SchemaBuilder schemaBuilder = new SchemaBuilder(guid);
-            schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
-            schemaBuilder.SetWriteAccessLevel(AccessLevel.Public);
-            schemaBuilder.SetVendorId(Config.Vendor);
-            schemaBuilder.AddSimpleField(fieldName, typeof(string)).SetDocumentation(documentation);
-            schemaBuilder.SetSchemaName(fieldName);
-            Schema schema = schemaBuilder.Finish();
+            Schema schema = Schema.Lookup(guid);
+            if (schema == null)
+            {
+                SchemaBuilder schemaBuilder = new SchemaBuilder(guid);
+                schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
+                schemaBuilder.SetWriteAccessLevel(AccessLevel.Public);
+                schemaBuilder.SetVendorId(Config.Vendor);
+                schemaBuilder.AddSimpleField(fieldName, typeof(string)).SetDocumentation(documentation);
+                schemaBuilder.SetSchemaName(fieldName);
+                schema = schemaBuilder.Finish();
+            }
 
             Entity entity = new Entity(schema);
             if (entity.WriteAccessGranted())
@@ -54,7 +59,7 @@ namespace TaltaTor.Library
         }
 
 	    /// <summary>
-	    /// Collects every field of every schema found on the element, read as strings, in schema
+	    /// Collects every string field of every schema found on the element and readable, in schema
 	    /// order and then field order.
 	    /// </summary>
 	    public static List<object> GetDataFromElement(Element elem)
@@ -64,12 +69,15 @@ namespace TaltaTor.Library
 		    foreach (Schema schema in schemaList)
 		    {
 			    Entity entity = elem.GetEntity(schema);
-			    if (entity != null)
+			    if (entity != null && entity.Schema != null && schema.ReadAccessGranted())
 			    {
 				    IList<Field> fieldList = entity.Schema.ListFields();
 				    foreach (Field field in fieldList)
 				    {
-					    data.Add(entity.Get<string>(field.FieldName));
+					    if (field.ValueType == typeof(string))
+					    {
+						    data.Add(entity.Get<string>(field.FieldName));
+					    }
 				    }
 			    }
 		    }

@@ -322,8 +322,11 @@ namespace TaltaTor.Ribbon
 		private BitmapImage GetBitmapImage(System.Drawing.Image p_image)
 		{
 			var _imageStream = new MemoryStream();
-			// The image is re-encoded in its original format so WPF can decode it from memory.
+			// The image is re-encoded in its original format so WPF can decode it from memory,
+			// from the stream's start; the image itself, and with it its file, is then released.
 			p_image.Save(_imageStream, p_image.RawFormat);
+			_imageStream.Position = 0;
+			p_image.Dispose();
 			var _bitmapImage = new BitmapImage();
 			_bitmapImage.BeginInit();
 			_bitmapImage.StreamSource = _imageStream;

@@ -13,14 +13,21 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         Application
     }
 
-    /// <summary>Builds a schema; Finish registers it for the session (again under the same guid replaces it).</summary>
+    /// <summary>Builds a schema under a guid the session has no schema of yet (as in Revit, else it throws); Finish registers it for the session.</summary>
     public class SchemaBuilder
     {
         private readonly Guid m_guid;
-        private readonly List<string> m_fields = new List<string>();
+        private readonly Dictionary<string, Type> m_fields = new Dictionary<string, Type>();
         private string m_name;
 
-        public SchemaBuilder(Guid guid) => m_guid = guid;
+        public SchemaBuilder(Guid guid)
+        {
+            if (Schema.Lookup(guid) != null)
+            {
+                throw new ArgumentException("A schema with the guid " + guid + " already exists.");
+            }
+            m_guid = guid;
+        }
 
         public SchemaBuilder SetReadAccessLevel(AccessLevel readAccessLevel) => this;
 
@@ -36,7 +43,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public FieldBuilder AddSimpleField(string fieldName, Type fieldType)
         {
-            m_fields.Add(fieldName);
+            m_fields.Add(fieldName, fieldType);
             return new FieldBuilder();
         }
 
@@ -59,18 +66,18 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         private static readonly Dictionary<Guid, Schema> s_schemas = new Dictionary<Guid, Schema>();
         private readonly List<Field> m_fields;
 
-        private Schema(Guid guid, string name, IEnumerable<string> fields)
+        private Schema(Guid guid, string name, IDictionary<string, Type> fields)
         {
             GUID = guid;
             SchemaName = name;
-            m_fields = fields.Select(f => new Field(f)).ToList();
+            m_fields = fields.Select(f => new Field(f.Key, f.Value)).ToList();
         }
 
         public Guid GUID { get; }
 
         public string SchemaName { get; }
 
-        internal static Schema Register(Guid guid, string name, IEnumerable<string> fields) => s_schemas[guid] = new Schema(guid, name, fields);
+        internal static Schema Register(Guid guid, string name, IDictionary<string, Type> fields) => s_schemas[guid] = new Schema(guid, name, fields);
 
         public static Schema Lookup(Guid guid)
         {
@@ -83,14 +90,23 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Field GetField(string fieldName) => m_fields.FirstOrDefault(f => f.FieldName == fieldName);
 
         public IList<Field> ListFields() => m_fields.ToList();
+
+        /// <summary>The stand-in knows no vendors or applications: every schema is readable.</summary>
+        public bool ReadAccessGranted() => true;
     }
 
     /// <summary>A field of a schema.</summary>
     public class Field
     {
-        internal Field(string name) => FieldName = name;
+        internal Field(string name, Type valueType)
+        {
+            FieldName = name;
+            ValueType = valueType;
+        }
 
         public string FieldName { get; }
+
+        public Type ValueType { get; }
     }
 
     /// <summary>Values of a schema's fields, as stored on an element; an invalid entity has no schema.</summary>

@@ -20,7 +20,7 @@ namespace AlreTix.Tests
         {
             var data = RevitSession.Open("{}");
             var file = Path.Combine(RevitSession.TempFolder(), "shared.txt");
-            File.WriteAllLines(file, new[] { "# shared", "GROUP\t1\tTaltaTorAWS", "GROUP\t2\tData", "PARAM\t" + WeightGuid + "\tWeight kg\tNUMBER\t2\t1" });
+            File.WriteAllLines(file, new[] { "# shared", "GROUP\t1\tTaltaTorAWS", "GROUP\t3\tData", "PARAM\t" + WeightGuid + "\tWeight kg\tNUMBER\t3\t1" });
             RevitSession.App.SharedParametersFilename = file;
             var model = new SharedParametersModel(data.Application);
 
@@ -32,7 +32,8 @@ namespace AlreTix.Tests
             model.UpdateDefinition("Data", "Weight kg", "Data", WeightGuid, "Weight", "NUMBER", false);
             model.ReloadFile();
 
-            Assert.Equal("PARAM\t" + WeightGuid + "\tWeight\tNUMBER\t2\t0", File.ReadAllLines(file).Last());
+            // Revit's own line: an empty data category, then the group's id from its GROUP line.
+            Assert.Equal("PARAM\t" + WeightGuid + "\tWeight\tNUMBER\t\t3\t0", File.ReadAllLines(file).Last());
             Assert.True(model.Exists("Weight"));
         }
 
@@ -40,7 +41,8 @@ namespace AlreTix.Tests
         public void ParameterUtilsBindsASharedParameterToTheTypesOfACategoryAndSetsIt()
         {
             var data = RevitSession.Open(@"{ ""Families"": [
-  { ""Name"": ""Basic Wall"", ""System"": true, ""Category"": ""OST_Walls"", ""Types"": [ { ""Id"": 20, ""Name"": ""Generic 200"" } ] },
+  { ""Name"": ""Basic Wall"", ""System"": true, ""Category"": ""OST_Walls"", ""Parameters"": [ { ""Name"": ""Width"", ""Type"": ""Length"", ""Group"": ""PG_GEOMETRY"" } ],
+    ""Types"": [ { ""Id"": 20, ""Name"": ""Generic 200"" } ] },
   { ""Name"": ""Floor"", ""System"": true, ""Category"": ""OST_Floors"", ""Types"": [ { ""Id"": 30, ""Name"": ""Generic 300"" } ] } ],
   ""Instances"": [ { ""Id"": 21, ""Type"": 20 } ] }");
             var doc = data.Application.ActiveUIDocument.Document;
@@ -53,6 +55,7 @@ namespace AlreTix.Tests
                 Assert.True(ParameterUtils.CreateParameter(data.Application, Model(BuiltInCategory.OST_Floors), false));
                 datasheet = doc.GetElement(new ElementId(20)).LookupParameter("Datasheet");
                 Assert.True(datasheet.SetParameter("www.taltator.com/docs/wall.pdf"));
+                Assert.False(doc.GetElement(new ElementId(20)).LookupParameter("Width").SetParameter("wide"));
                 transaction.Commit();
             }
 
@@ -97,10 +100,18 @@ namespace AlreTix.Tests
             {
                 transaction.Start();
                 manager.setBOPCInfoList(wall, clouds);
+                // Another application's entity with a number field: the listing gives string fields only.
+                var counter = new Autodesk.Revit.DB.ExtensibleStorage.SchemaBuilder(System.Guid.NewGuid());
+                counter.AddSimpleField("Count", typeof(int));
+                var entity = new Autodesk.Revit.DB.ExtensibleStorage.Entity(counter.Finish());
+                entity.Set(entity.Schema.GetField("Count"), 3);
+                wall.SetEntity(entity);
                 transaction.Commit();
             }
 
             var cloud = manager.getBOPCClouds(wall).Items.Single();
+            Assert.Single(ExtensibleStorageUtils.GetDataFromElement(wall));
+            Assert.Empty(ExtensibleStorageUtils.GetDataFromElement(doc.GetElement(new ElementId(20))));
             Assert.Equal(new object[] { "Acoustics", 101, true, 2 }, new object[] { cloud.Name, cloud.CloudId, cloud.IsLinked, cloud.EditionNumber });
         }
 

@@ -18,10 +18,20 @@ namespace AlreTix.Tests
 
         private const string CloudsSchema = "28362243-ed5b-44da-9ebf-55fe47438252";
 
+        private const string TableGuid = "a1c4a1e0-0002-4c00-8000-000000000002";
+
+        private const string WallPanelGuid = "a1c4a1e0-0003-4c00-8000-000000000003";
+
+        /// <summary>An element's storage holding property cloud 101.</summary>
+        private const string Cloud101 = @", ""Entities"": [ { ""Schema"": """ + CloudsSchema + @""", ""Name"": ""BOPCInfoList"",
+                ""Fields"": { ""BOPCInfoList"": ""<ACBOPCClouds><Items><ACBOPCCloud><Name>Acoustics</Name><CloudId>101</CloudId></ACBOPCCloud></Items></ACBOPCClouds>"" } } ]";
+
         [Fact]
         public void UpdateProductBringsThePickedFamilyToTheCatalogueEditionAndReportsIt()
         {
-            var data = RevitSession.Open(Chair(@", { ""Name"": ""Seat height"", ""Type"": ""Length"", ""Group"": ""PG_GEOMETRY"", ""Guid"": ""b1a40000-0000-4000-8000-000000000005"" }",
+            var data = RevitSession.Open(Chair(@", { ""Name"": ""Seat height"", ""Type"": ""Length"", ""Group"": ""PG_GEOMETRY"", ""Guid"": ""b1a40000-0000-4000-8000-000000000005"" },
+    { ""Name"": ""Product data url"", ""Type"": ""URL"", ""Group"": ""PG_IDENTITY_DATA"", ""Guid"": ""b1a40000-0000-4000-8000-000000000003"" },
+    { ""Name"": ""Manufacturer name"", ""Type"": ""Text"", ""Group"": ""PG_IDENTITY_DATA"", ""Guid"": ""b1a40000-0000-4000-8000-000000000004"" }",
                 @", ""Seat height"": 1.4764", ""));
             string offered = null;
             string result = null;
@@ -43,21 +53,67 @@ namespace AlreTix.Tests
 
             RevitSession.Run(new UpdateProduct(), data, out _);
 
-            Assert.Equal("FakePost('" + ChairGuid + ",1;');", offered);
+            Assert.Equal("FakePost('" + ChairGuid + ",1');", offered);
             var chair = Symbol(data);
             Assert.Equal("3", chair.LookupParameter("Edition number").AsString());
             Assert.Equal(1.5748, chair.LookupParameter("Seat height").AsDouble(), 4);
             Assert.Equal("TaltaTor Furniture", chair.LookupParameter("Manufacturer name").AsString());
+            Assert.Equal("https://www.taltator.com/products/tt-chair", chair.LookupParameter("Product data url").AsString());
             Assert.Equal(1, chair.LookupParameter("Stackable").AsInteger());
             Assert.Contains("\"productguid\":\"" + ChairGuid + "\",\"isupdated\":true", result);
         }
 
         [Fact]
-        public void UpdateBOPCAddsTheStoredCloudsCataloguePropertiesAndReportsTheCloud()
+        public void UpdateProductCancelledOnItsProgressPageClosesTheFamilyItOpenedAndReportsTheCancel()
         {
+            var data = RevitSession.Open(Chair("", "", ""));
+            string result = null;
+            CloseProgressWhenFinished();
+            On<SelectForUpdate>((form, page) =>
+            {
+                page.CallFunction("extUpdateProducts", ChairGuid + ",1,false");
+                return true;
+            });
+            On<UpdateProgressBar>((form, page) =>
+            {
+                if (!page.Scripts.Contains("setProgress(90)"))
+                {
+                    return false;
+                }
+                page.CallFunction("extProgressDialogCancelClick");
+                return true;
+            });
+            On<ProductUpdateResult>((form, page) =>
+            {
+                page.CallFunction("extProductUpdateResultView_Ready");
+                result = page.Scripts.Last();
+                form.Close();
+                return true;
+            });
+
+            RevitSession.Run(new UpdateProduct(), data, out _);
+
+            Assert.Equal("1", Symbol(data).LookupParameter("Edition number").AsString());
+            Assert.Contains("\"isupdated\":false,\"error\":\"Cancelled\"", result);
+            var open = (System.Collections.IEnumerable)typeof(Autodesk.Revit.ApplicationServices.Application)
+                .GetField("Documents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(RevitSession.App);
+            Assert.DoesNotContain(open.Cast<Document>(), d => d.IsFamilyDocument);
+        }
+
+        [Fact]
+        public void UpdateBOPCAddsTheStoredCloudsCataloguePropertiesToEachFamilyAndTypeAndReportsThem()
+        {
+            // Beside the chair, the table family and two wall types of one product carry cloud 101; nothing is selected.
             var data = RevitSession.Open(Chair(@", { ""Name"": ""AcousticsBOPCEditionNumber"", ""Type"": ""Integer"", ""Group"": ""PG_TEXT"" }",
-                @", ""AcousticsBOPCEditionNumber"": 1", @", ""Entities"": [ { ""Schema"": """ + CloudsSchema + @""", ""Name"": ""BOPCInfoList"",
-                ""Fields"": { ""BOPCInfoList"": ""<ACBOPCClouds><Items><ACBOPCCloud><Name>Acoustics</Name><CloudId>101</CloudId></ACBOPCCloud></Items></ACBOPCClouds>"" } } ]"));
+                @", ""AcousticsBOPCEditionNumber"": 1", Cloud101, @", { ""Id"": 30, ""Name"": ""TT Table"", ""Category"": ""OST_Furniture"",
+  ""Parameters"": [ { ""Name"": ""FAMILY_CONTENT_URL"", ""Type"": ""URL"", ""Group"": ""PG_IDENTITY_DATA"" } ],
+  ""Types"": [ { ""Id"": 31, ""Name"": ""1200x800"", ""Values"": { ""FAMILY_CONTENT_URL"": ""https://www.taltator.com/products/tt-table"" } } ] },
+  { ""Name"": ""Basic Wall"", ""System"": true, ""Category"": ""OST_Walls"", ""Parameters"": [ { ""Name"": ""Product Guid"", ""Type"": ""Text"", ""Group"": ""PG_IDENTITY_DATA"" } ],
+  ""Types"": [ { ""Id"": 20, ""Name"": ""TT Wall Panel 100"", ""Values"": { ""Product Guid"": """ + WallPanelGuid + @""" } },
+    { ""Id"": 22, ""Name"": ""TT Wall Panel 200"", ""Values"": { ""Product Guid"": """ + WallPanelGuid + @""" } } ] }",
+                @", { ""Id"": 32, ""Type"": 31" + Cloud101 + @" }, { ""Id"": 21, ""Type"": 20" + Cloud101 + @" }, { ""Id"": 23, ""Type"": 22" + Cloud101 + " }"));
+            var doc = data.Application.ActiveUIDocument.Document;
+            data.Application.ActiveUIDocument.Selection.SetElementIds(new ElementId[0]);
             string offered = null;
             string result = null;
             CloseProgressWhenFinished();
@@ -69,7 +125,7 @@ namespace AlreTix.Tests
                 }
                 page.CallFunction("extProductUpdateView_Ready");
                 offered = page.Scripts.Last();
-                page.CallFunction("extUpdateBOPC", ChairGuid + ",101,1");
+                page.CallFunction("extUpdateBOPC", ChairGuid + ",101,1;" + TableGuid + ",101,-1;" + WallPanelGuid + ",101,-1");
                 return true;
             });
             On<BopcUpdateResult>((form, page) =>
@@ -82,14 +138,18 @@ namespace AlreTix.Tests
 
             RevitSession.Run(new UpdateBOPC(), data, out _);
 
-            Assert.Equal("FakePost('" + ChairGuid + ",101,1');", offered);
-            var chair = Symbol(data);
+            Assert.Equal("FakePost('" + ChairGuid + ",101,1;" + TableGuid + ",101,-1;" + WallPanelGuid + ",101,-1');", offered);
+            var chair = doc.GetElement(new ElementId(11));
             Assert.Equal("A", chair.LookupParameter("AcousticClass").AsString());
             Assert.Equal(0.85, chair.LookupParameter("SoundAbsorption").AsDouble(), 4);
             Assert.Equal("https://www.taltator.com/docs/tt-chair-acoustics.pdf", chair.LookupParameter("AcousticReport").AsString());
             Assert.Null(chair.LookupParameter("InternalNote"));
             Assert.Equal(2, chair.LookupParameter("AcousticsBOPCEditionNumber").AsInteger());
-            Assert.Contains("\"productguid\":\"" + ChairGuid + "\",\"clouds\":[{\"id\":101,\"isupdated\":true", result);
+            Assert.Equal(new[] { "B", "C", "C" }, new[] { 31, 20, 22 }.Select(id => doc.GetElement(new ElementId(id)).LookupParameter("AcousticClass")?.AsString()));
+            foreach (var guid in new[] { ChairGuid, TableGuid, WallPanelGuid })
+            {
+                Assert.Contains("\"productguid\":\"" + guid + "\",\"clouds\":[{\"id\":101,\"isupdated\":true", result);
+            }
         }
 
         [Fact]
@@ -162,17 +222,25 @@ namespace AlreTix.Tests
             RevitSession.Run(new BrowseBOPC(), data, out _);
 
             Assert.Contains("message=" + Config.SELECT_ONE + "&", message);
+
+            // A selected family of no catalogue product, with no clouds stored, has no property cloud page.
+            var desk = RevitSession.Open(@"{ ""Families"": [ { ""Id"": 10, ""Name"": ""Desk"", ""Category"": ""OST_Furniture"", ""Types"": [ { ""Id"": 11, ""Name"": ""A"" } ] } ],
+  ""Instances"": [ { ""Id"": 12, ""Type"": 11 } ] }").Application.ActiveUIDocument;
+            ACBOPCManager.m_activeUIDoc = desk;
+            ACBOPCManager.m_firstSelFInst = (FamilyInstance)desk.Document.GetElement(new ElementId(12));
+            ACBOPCManager.m_firstSelElemType = null;
+            Assert.Null(ACBOPCManager.getBOPCUrl());
         }
 
         /// <summary>TT Chair as the catalogue gave it at edition 1, placed twice, the first selected; the arguments add
-        /// parameters, their values and the first instance's storage.</summary>
-        private static string Chair(string p_parameters, string p_values, string p_storage)
+        /// parameters, their values, the first instance's storage, other families and their instances.</summary>
+        private static string Chair(string p_parameters, string p_values, string p_storage, string p_families = "", string p_instances = "")
         {
             return @"{ ""Families"": [ { ""Id"": 10, ""Name"": ""TT Chair"", ""Category"": ""OST_Furniture"", ""Parameters"": [
     { ""Name"": ""FAMILY_CONTENT_URL"", ""Type"": ""URL"", ""Group"": ""PG_IDENTITY_DATA"" },
     { ""Name"": ""Edition number"", ""Type"": ""Text"", ""Group"": ""PG_IDENTITY_DATA"", ""Guid"": ""b1a40000-0000-4000-8000-000000000001"" }" + p_parameters + @" ],
-  ""Types"": [ { ""Id"": 11, ""Name"": ""600x400"", ""Values"": { ""FAMILY_CONTENT_URL"": ""https://www.taltator.com/products/tt-chair"", ""Edition number"": ""1""" + p_values + @" } } ] } ],
-  ""Instances"": [ { ""Id"": 12, ""Type"": 11" + p_storage + @" }, { ""Id"": 13, ""Type"": 11 } ], ""Selection"": [ 12 ] }";
+  ""Types"": [ { ""Id"": 11, ""Name"": ""600x400"", ""Values"": { ""FAMILY_CONTENT_URL"": ""https://www.taltator.com/products/tt-chair"", ""Edition number"": ""1""" + p_values + @" } } ] }" + p_families + @" ],
+  ""Instances"": [ { ""Id"": 12, ""Type"": 11" + p_storage + @" }, { ""Id"": 13, ""Type"": 11 }" + p_instances + @" ], ""Selection"": [ 12 ] }";
         }
 
         private static Element Symbol(Autodesk.Revit.UI.ExternalCommandData p_data)

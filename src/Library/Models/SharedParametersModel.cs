@@ -16,7 +16,7 @@ namespace TaltaTor.Library.Models
   /// Wraps the shared parameter file for one UI application. Loading a file also switches the
   /// application's active shared parameter file.
   /// </summary>
-  public class SharedParametersModel
+  public class SharedParametersModel : IDisposable
   {
     private UIApplication _uiapp;
     private Document _doc;
@@ -40,10 +40,10 @@ namespace TaltaTor.Library.Models
     }
 
     /// <summary>
-    /// The finalizer runs on the garbage collector thread at an unknown time, so any restore of the
-    /// old file happens late or never.
+    /// Loads the application's former shared parameter file back when ResetSharedParameterFile asks
+    /// for it; called on the Revit thread when the model is done with.
     /// </summary>
-    ~SharedParametersModel()
+    public void Dispose()
     {
       if (!_defaultFile.IsEqual(_oldFile) && ResetSharedParameterFile)
       {
@@ -191,7 +191,8 @@ namespace TaltaTor.Library.Models
     {
       if (FileExists)
       {
-        var gCounter = 1;
+        // The group field is the id on the GROUP line of groupName in the file.
+        string groupId = File.ReadAllLines(_defaultFile).Select(l => l.Split('\t')).Where(f => f[0] == "GROUP" && f.Length >= 3 && groupName.IsEqual(f[2])).Select(f => f[1]).FirstOrDefault();
         foreach (var g in DefFile.Groups)
         {
           if (oldGroupName.IsEqual(g.Name))
@@ -200,14 +201,13 @@ namespace TaltaTor.Library.Models
             {
               if (oldParameterName.IsEqual(d.Name))
               {
-                // Rewrites the PARAM line directly as tab-separated fields. The group field is the
-                // group's one-based position in enumeration order, e.g. the third group gives 3.
-                string newLine = string.Format("PARAM\t{0}\t{1}\t{2}\t{3}\t{4}", guid, parameterName, parameterType, gCounter.ToString(), visible ? 1 : 0);
+                // Rewrites the PARAM line directly as tab-separated fields, with an empty data
+                // category field before the group field.
+                string newLine = string.Format("PARAM\t{0}\t{1}\t{2}\t\t{3}\t{4}", guid, parameterName, parameterType, groupId, visible ? 1 : 0);
                 FileUtils.ReplaceLine(_defaultFile, string.Format("^.*{0}.*$", guid), newLine);
               }
             }
           }
-          gCounter++;
         }
       }
     }
