@@ -583,8 +583,9 @@ namespace TaltaTor.BrowseContent
                 {
                     if (elementType != null && p_cloudIds.Count != 0 && !m_stop)
                     {
-                        AddBopcResult(ACHelper.GetProductGuid(elementType), p_cloudIds);
-                        ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, ACHelper.GetProductGuid(elementType), p_cloudIds, this);
+                        p_productGuid = ACHelper.GetProductGuid(elementType);
+                        AddBopcResult(p_productGuid, p_cloudIds);
+                        ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, p_productGuid, p_cloudIds, this);
                         p_cloudIds = new List<int>();
                     }
                     elementType = selectedBOPC.ElementType;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms;
@@ -160,20 +161,30 @@ namespace AlreTix.Tests
             Func<ACBOPCCloud> stored = () => new ACBOPCSchemaManager().getBOPCClouds(doc.GetElement(new ElementId(13)))?.Items.Single();
             bool? linked = null;
             bool? unlinked = null;
+            // The first add meets two definitions named RecycledContent in the shared parameter file and fails; the
+            // second, with the file put back, adds the cloud.
+            ACHelper.SetSharedParametersFileAndCreateGroupIfDoesNotExist(doc);
+            var shared = Config.Instance.SharedParameterFileName;
+            var before = File.ReadAllText(shared);
+            var group = File.ReadAllLines(shared).First(l => l.StartsWith("GROUP\t") && l.EndsWith("\tTaltaTorAWS")).Split('\t')[1];
+            File.AppendAllLines(shared, new[] { Guid.NewGuid(), Guid.NewGuid() }.Select(g => "PARAM\t" + g + "\tRecycledContent\tINTEGER\t" + group + "\t1"));
+            ACBOPCCloud storedAfterFailure = null;
+            int adds = 0;
             On<BOPCBrowser>((form, page) =>
             {
-                if (!page.HasFunction("extAddBOPC"))
+                if (!page.HasFunction("extAddBOPC") || form.IsExtAddBOPC || Application.OpenForms.OfType<TaltaTor.BrowseContent.ProgressBar>().Any())
                 {
                     return false;
                 }
-                page.CallFunction("extAddBOPC", 102);
-                return true;
-            });
-            CloseProgressWhenFinished();
-            On<BOPCBrowser>((form, page) =>
-            {
-                if (Application.OpenForms.OfType<TaltaTor.BrowseContent.ProgressBar>().Any() || stored() == null)
+                if (adds < 2)
                 {
+                    if (adds++ == 1)
+                    {
+                        storedAfterFailure = stored();
+                        File.WriteAllText(shared, before);
+                    }
+                    CloseProgressWhenFinished();
+                    page.CallFunction("extAddBOPC", 102);
                     return false;
                 }
                 page.CallFunction("extLinkBOPC", 102);
@@ -186,6 +197,7 @@ namespace AlreTix.Tests
 
             RevitSession.Run(new BrowseBOPC(), data, out _);
 
+            Assert.Null(storedAfterFailure);
             Assert.Equal("Sustainability", stored().Name);
             Assert.True(linked);
             Assert.False(unlinked);
