@@ -44,13 +44,7 @@ namespace AlreTix.Tests
                 page.CallFunction("extUpdateProducts", ChairGuid + ",1,false");
                 return true;
             });
-            On<ProductUpdateResult>((form, page) =>
-            {
-                page.CallFunction("extProductUpdateResultView_Ready");
-                result = page.Scripts.Last();
-                form.Close();
-                return true;
-            });
+            ReadResult<ProductUpdateResult>(r => result = r);
 
             RevitSession.Run(new UpdateProduct(), data, out _);
 
@@ -84,13 +78,7 @@ namespace AlreTix.Tests
                 page.CallFunction("extProgressDialogCancelClick");
                 return true;
             });
-            On<ProductUpdateResult>((form, page) =>
-            {
-                page.CallFunction("extProductUpdateResultView_Ready");
-                result = page.Scripts.Last();
-                form.Close();
-                return true;
-            });
+            ReadResult<ProductUpdateResult>(r => result = r);
 
             RevitSession.Run(new UpdateProduct(), data, out _);
 
@@ -129,13 +117,7 @@ namespace AlreTix.Tests
                 page.CallFunction("extUpdateBOPC", ChairGuid + ",101,1;" + TableGuid + ",101,-1;" + WallPanelGuid + ",101,-1");
                 return true;
             });
-            On<BopcUpdateResult>((form, page) =>
-            {
-                page.CallFunction("extProductUpdateResultView_Ready");
-                result = page.Scripts.Last();
-                form.Close();
-                return true;
-            });
+            ReadResult<BopcUpdateResult>(r => result = r);
 
             RevitSession.Run(new UpdateBOPC(), data, out _);
 
@@ -275,6 +257,18 @@ namespace AlreTix.Tests
                     return true;
                 }
                 return view != null && view.Browser.Loads.Count > 0 && p_step(form, view.Browser);
+            });
+        }
+
+        /// <summary>Hands on what the result window's page is given once it is ready, then closes the window.</summary>
+        private static void ReadResult<T>(Action<string> p_read) where T : Form
+        {
+            On<T>((form, page) =>
+            {
+                page.CallFunction("extProductUpdateResultView_Ready");
+                p_read(page.Scripts.Last());
+                form.Close();
+                return true;
             });
         }
 
