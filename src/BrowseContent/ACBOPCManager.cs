@@ -358,7 +358,7 @@ namespace TaltaTor.BrowseContent
         {
             ACBOPCProperties CloudProperties = null;
 
-            string controller = "/app/cad/v1/BOPCinfo";
+            string controller = Defined.API_POST_BOPC_INFO;
             string url = Defined.protocol + Defined.webapi + controller;
             string productguid;
             if (string.IsNullOrEmpty(p_prodGuid))
@@ -411,7 +411,7 @@ namespace TaltaTor.BrowseContent
                 catch
                 {
                     ErrorDialog errorDialog = new ErrorDialog();
-                    errorDialog.Message = "Seems like there is a connection issue, please check your internet access.";
+                    errorDialog.Message = Config.NO_CONNECTION;
                     errorDialog.Display();
                     return null;
                 }
@@ -941,7 +941,7 @@ namespace TaltaTor.BrowseContent
                     {
                         TaltaTor.Models.BoParameterModel paramModel = new TaltaTor.Models.BoParameterModel(
                             parameter.RevitName,
-                            "TaltaTorAWS",
+                            Constants.TALTATOR_SP_GROUP_NAME,
                             ACHelper.GetParameterType(parameter),
                             p_elemType.Category.ToBuiltinCategory(),
                             ACHelper.GetParameterGroup(parameter),

@@ -193,7 +193,7 @@ namespace TaltaTor.BrowseContent
                             {
                                 parameterType = ACHelper.GetParameterType(parameter);
                             }
-                            TaltaTor.Models.BoParameterModel parameterModel = new TaltaTor.Models.BoParameterModel(parameter.RevitName, "TaltaTorAWS", parameterType, p_elementType.Category.ToBuiltinCategory(), ACHelper.GetParameterGroup(parameter), true, isInstance: false);
+                            TaltaTor.Models.BoParameterModel parameterModel = new TaltaTor.Models.BoParameterModel(parameter.RevitName, Constants.TALTATOR_SP_GROUP_NAME, parameterType, p_elementType.Category.ToBuiltinCategory(), ACHelper.GetParameterGroup(parameter), true, isInstance: false);
                             if (taltaTorParameterModel != null)
                             {
                                 // Reusing the configured GUID binds the parameter to the same

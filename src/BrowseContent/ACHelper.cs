@@ -34,7 +34,7 @@ namespace TaltaTor.BrowseContent
 			return Path.GetDirectoryName(ACHelper.GetDllPath());
 		}
 
-		const string _kSharedParametersGroupName = "TaltaTorAWS";
+		const string _kSharedParametersGroupName = Constants.TALTATOR_SP_GROUP_NAME;
 
         public static bool portal2 = false;
 
@@ -749,7 +749,7 @@ namespace TaltaTor.BrowseContent
 				guidsRequests.AddProduct(item);
 			}
 
-			string ProductGuidUrl = Defined.protocol + Defined.webapi + "/app/cad/v1/ProductGuids";
+			string ProductGuidUrl = Defined.protocol + Defined.webapi + Defined.API_POST_PRODUCT_GUIDS;
 
 			using (WebClient wc = new WebClient())
 			{
@@ -771,7 +771,7 @@ namespace TaltaTor.BrowseContent
 				catch (Exception)
 				{
 					ErrorDialog er = new ErrorDialog();
-					er.Message = "Seems like there is a connection issue, please check your internet access.";
+					er.Message = Config.NO_CONNECTION;
 					er.Display();
 					return null;
 				}
@@ -862,11 +862,11 @@ namespace TaltaTor.BrowseContent
 			ErrorDialog er = new ErrorDialog();
 			if (selectionCount == 0)
 			{
-				er.Message = "Please select an object.";
+				er.Message = Config.SELECT_ONE;
 			}
 			else
 			{
-				er.Message = "You can only select one object at the time.";
+				er.Message = Config.SELECT_ONLY_ONE;
 			}
 			er.Display();
 			return false;
@@ -939,7 +939,7 @@ namespace TaltaTor.BrowseContent
 				ACHelper.ShowExceptionInfo(ex);
 
 				ErrorDialog er = new ErrorDialog();
-				er.Message = string.Format("Please create the folder \"{0}\" manually.", saveModelTo);
+				er.Message = string.Format(Config.CREATE_FOLDER, saveModelTo);
 				er.Display();
 			}
 		}

@@ -67,7 +67,7 @@ namespace TaltaTor.BrowseContent
         {
             var url = string.Empty;
 
-            var fileName = TaltaTor.Config.Instance.CadSettingsFolder + "backend.txt";
+            var fileName = TaltaTor.Config.Instance.CadSettingsFolder + Constants.BACKEND_FILE;
             if (File.Exists(fileName))
             { 
                 var lines = File.ReadLines(fileName);

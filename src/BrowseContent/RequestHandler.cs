@@ -169,7 +169,7 @@ namespace TaltaTor.BrowseContent
                         }
                         else
                         {
-                            new ErrorDialog() { Message = "Sorry, seems like the product you are downloading is not a .rfa/.rvt/.rte-file." }.Display();
+                            new ErrorDialog() { Message = Config.NOT_RFA }.Display();
                         }
 
 

@@ -840,7 +840,7 @@ namespace TaltaTor.BrowseContent
             if (!m_updateBOPC)
             {
                 int bOEditionNumber = ACHelper.GetBOEditionNumber(p_familyInst.Symbol);
-                string text = ((Element)p_familyInst.Symbol.Family).Name + "*" + p_productGuid;
+                string text = ((Element)p_familyInst.Symbol.Family).Name + UpdateBOItem.SEPARATOR + p_productGuid;
                 if (!m_docBOFamilies.ContainsKey(text))
                 {
                     UpdateBOItem updateBOItem = new UpdateBOItem();
@@ -862,7 +862,7 @@ namespace TaltaTor.BrowseContent
             }
             foreach (ACBOPCCloud item in bOPCClouds.Items)
             {
-                string text2 = ((Element)p_familyInst.Symbol.Family).Name + "*" + p_productGuid + "*" + item.CloudId;
+                string text2 = ((Element)p_familyInst.Symbol.Family).Name + UpdateBOItem.SEPARATOR + p_productGuid + UpdateBOItem.SEPARATOR + item.CloudId;
                 int cloudEditionNumber = ACHelper.GetCloudEditionNumber(p_familyInst.Symbol, item.Name);
                 if (!m_docBOFamilies.ContainsKey(text2))
                 {
@@ -888,7 +888,7 @@ namespace TaltaTor.BrowseContent
             if (!m_updateBOPC)
             {
                 int bOEditionNumber = ACHelper.GetBOEditionNumber(p_elemType);
-                string text = ((Element)p_elemType).Name + "*" + p_productGuid;
+                string text = ((Element)p_elemType).Name + UpdateBOItem.SEPARATOR + p_productGuid;
                 if (!m_docBOFamilies.ContainsKey(text))
                 {
                     UpdateBOItem updateBOItem = new UpdateBOItem();
@@ -910,7 +910,7 @@ namespace TaltaTor.BrowseContent
             }
             foreach (ACBOPCCloud item in bOPCClouds.Items)
             {
-                string text2 = ((Element)p_elemType).Name + "*" + p_productGuid + "*" + item.CloudId;
+                string text2 = ((Element)p_elemType).Name + UpdateBOItem.SEPARATOR + p_productGuid + UpdateBOItem.SEPARATOR + item.CloudId;
                 int cloudEditionNumber = ACHelper.GetCloudEditionNumber(p_elemType, item.Name);
                 if (!m_docBOFamilies.ContainsKey(text2))
                 {
@@ -955,7 +955,7 @@ namespace TaltaTor.BrowseContent
             if (m_docBOFamilies.Count == 0)
             {
                 ErrorDialog errorDialog = new ErrorDialog();
-                errorDialog.Message = ((!m_updateBOPC) ? "No product update available." : "No Properties update available.");
+                errorDialog.Message = !m_updateBOPC ? Config.NO_UPDATES : Config.NO_PROPERTIES;
                 errorDialog.Display();
                 return;
             }
@@ -963,7 +963,7 @@ namespace TaltaTor.BrowseContent
             foreach (string key in m_docBOFamilies.Keys)
             {
                 // Index 1 is the guid only when the name before it holds no '*'.
-                string text = key.Split('*')[1];
+                string text = key.Split(UpdateBOItem.SEPARATOR)[1];
                 string key2;
                 if (!m_updateBOPC)
                 {
@@ -971,8 +971,8 @@ namespace TaltaTor.BrowseContent
                 }
                 else
                 {
-                    string text2 = key.Split('*')[2];
-                    key2 = text + "*" + text2;
+                    string text2 = key.Split(UpdateBOItem.SEPARATOR)[2];
+                    key2 = text + UpdateBOItem.SEPARATOR + text2;
                 }
                 UpdateBOItem updateBOItem = new UpdateBOItem();
                 updateBOItem.ProductGuid = text;
@@ -1008,7 +1008,7 @@ namespace TaltaTor.BrowseContent
             {
                 foreach (string key3 in m_docBOFamilies.Keys)
                 {
-                    string text3 = key3.Split('*')[1];
+                    string text3 = key3.Split(UpdateBOItem.SEPARATOR)[1];
                     if (!selectForUpdate.SelectedUpdateItems.ContainsKey(text3))
                     {
                         continue;
@@ -1041,7 +1041,7 @@ namespace TaltaTor.BrowseContent
                         string productGuid = ACHelper.GetProductGuid(m_doc, item);
                         if (!string.IsNullOrEmpty(productGuid) && productGuid.Equals(updateBOItem2.ProductGuid))
                         {
-                            string key4 = ((Element)item).Name + "*" + productGuid;
+                            string key4 = ((Element)item).Name + UpdateBOItem.SEPARATOR + productGuid;
                             if (m_docBOFamilies.ContainsKey(key4) && !m_selectedBOFamilies.Contains(m_docBOFamilies[key4].Family))
                             {
                                 m_selectedBOFamilies.Add(m_docBOFamilies[key4].Family);
@@ -1053,7 +1053,7 @@ namespace TaltaTor.BrowseContent
                         string productGuid2 = ACHelper.GetProductGuid(exportableType);
                         if (!DevExtensions.IsEmpty(productGuid2) && productGuid2.Equals(updateBOItem2.ProductGuid))
                         {
-                            string key5 = ((Element)exportableType).Name + "*" + productGuid2;
+                            string key5 = ((Element)exportableType).Name + UpdateBOItem.SEPARATOR + productGuid2;
                             if (m_docBOFamilies.ContainsKey(key5) && !m_selectedBOElementTypes.Contains(m_docBOFamilies[key5].ElementType))
                             {
                                 m_selectedBOElementTypes.Add(m_docBOFamilies[key5].ElementType);
@@ -1068,10 +1068,10 @@ namespace TaltaTor.BrowseContent
             m_selectedBOPCs = new List<UpdateBOItem>();
             foreach (string key6 in m_docBOFamilies.Keys)
             {
-                string text4 = key6.Split('*')[1];
-                string text5 = key6.Split('*')[2];
+                string text4 = key6.Split(UpdateBOItem.SEPARATOR)[1];
+                string text5 = key6.Split(UpdateBOItem.SEPARATOR)[2];
                 UpdateBOItem updateBOItem3 = new UpdateBOItem();
-                string key7 = text4 + "*" + text5;
+                string key7 = text4 + UpdateBOItem.SEPARATOR + text5;
                 if (!selectForUpdate.SelectedUpdateItems.ContainsKey(key7) || !m_docBOFamilies.ContainsKey(key6))
                 {
                     continue;
@@ -1104,7 +1104,7 @@ namespace TaltaTor.BrowseContent
                     webClient.Encoding = Encoding.UTF8;
                     webClient.Headers.Add(HttpRequestHeader.Authorization, Auth.GetBearer());
                     webClient.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-                    TaltaTorInfoResponse taltaTorInfoResponse = JsonConvert.DeserializeObject<TaltaTorInfoResponse>(webClient.UploadString(new Uri(Defined.apiprotocol + Defined.webapi + "/app/cad/v1/TaltaTorInfo"), "POST", taltaTorInfoRequest.GetJson()));
+                    TaltaTorInfoResponse taltaTorInfoResponse = JsonConvert.DeserializeObject<TaltaTorInfoResponse>(webClient.UploadString(new Uri(Defined.apiprotocol + Defined.webapi + Defined.API_POST_PRODUCT_INFO), "POST", taltaTorInfoRequest.GetJson()));
                     aCObjects = new ACObjects();
                     foreach (TaltaTor.Service.AppApi.Dto.TaltaTor @object in taltaTorInfoResponse.Objects)
                     {
@@ -1138,7 +1138,7 @@ namespace TaltaTor.BrowseContent
                 catch
                 {
                     ErrorDialog errorDialog = new ErrorDialog();
-                    errorDialog.Message = "Seems like there is a connection issue, please check your internet access.";
+                    errorDialog.Message = Config.NO_CONNECTION;
                     errorDialog.Display();
                     m_stop = true;
                     return null;

@@ -7,6 +7,7 @@ using System.Text;
 using TaltaTor.Library.Extensions;
 
 using TaltaTor.BrowseContent;
+using WebConstants = BIM.Custom.Web.Constants;
 
 namespace TaltaTor.Ribbon
 {
@@ -21,7 +22,7 @@ namespace TaltaTor.Ribbon
 			string p_featuredManufacturers = null;
 			try
 			{
-				LoginResult p_loginResult = Auth.GetApplicationToken("app_api");
+				LoginResult p_loginResult = Auth.GetApplicationToken(WebConstants.Scopes.AppApi);
 				using (WebClient client = new WebClient())
 				{
 
@@ -30,7 +31,7 @@ namespace TaltaTor.Ribbon
 						client.Encoding = Encoding.UTF8;
 						client.Headers.Add(HttpRequestHeader.Authorization, "Bearer " + p_loginResult.AccessToken);
 						client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-						var p_uri = new Uri(String.Concat(Defined.apiprotocol, Defined.webapi + "/app/cad/v1/featuredbrands/Revit"));
+						var p_uri = new Uri(String.Concat(Defined.apiprotocol, Defined.webapi + Defined.API_GET_FEATURED_MANUFACTURER));
 						// Returning from inside the using block still disposes the client after
 						// the download completes.
 						return client.DownloadString(p_uri);
