@@ -112,8 +112,8 @@ namespace TaltaTor.BrowseContent
             // Address of the progress page shown in the embedded browser. Its OK and Cancel
             // buttons call back into the handlers set below.
             string url = Defined.protocol + Defined.portal + "/CadApplication/ProgressDialog?loadingText=Updating&showCancelButton=true&LoadingIcon=icon-refresh";
-            URLParams uRLParams = Auth.AutoLogon2(url);
-            m_browserControl.SetUrl(uRLParams);
+            URLParams urlParams = Auth.AutoLogon2(url);
+            m_browserControl.SetUrl(urlParams);
             m_browserControl.Navigate();
             System.Windows.Forms.Application.DoEvents();
         }
@@ -219,17 +219,17 @@ namespace TaltaTor.BrowseContent
         /// </summary>
         private void backgroundWorker_ProgressChanged(object p_sender, ProgressChangedEventArgs p_event)
         {
-            double num = p_event.ProgressPercentage;
-            if (num > 100.0)
+            double progress = p_event.ProgressPercentage;
+            if (progress > 100.0)
             {
-                num = 100.0;
+                progress = 100.0;
             }
-            if (num - m_value < 1.0)
+            if (progress - m_value < 1.0)
             {
                 return;
             }
-            m_browserControl.SetProgress(num);
-            m_value = num;
+            m_browserControl.SetProgress(progress);
+            m_value = progress;
             long ticks = DateTime.Now.Ticks;
             // Pumps messages for one second so the embedded page can show the new value.
             do
@@ -242,7 +242,7 @@ namespace TaltaTor.BrowseContent
         /// <summary>
         /// Saves or closes each edited family document and loads it back into the project, which
         /// takes the progress from 90 to 100. m_famDocs and m_families are filled together in the
-        /// same order, so index num of one matches the other. After a stop, every remaining item is
+        /// same order, so index of one matches the other. After a stop, every remaining item is
         /// marked "Cancelled", and its document is closed without saving and not reloaded.
         /// </summary>
         private void Complete()
@@ -256,16 +256,16 @@ namespace TaltaTor.BrowseContent
             }
             // The last 10 points are shared among the family documents and element types. For 4
             // documents and 1 type each step is 10 / 5 = 2.
-            ConfigProgress(90.0, 10.0 / ((double)m_famDocs.Count + (double)m_elementTypes.Count), p_backGround: false);
+            ConfigProgress(90.0, 10.0 / (m_famDocs.Count + m_elementTypes.Count), p_backGround: false);
             Thread.Sleep(100);
-            int num = -1;
+            int index = -1;
             foreach (Document famDoc in m_famDocs)
             {
-                num++;
+                index++;
                 if (m_stop)
                 {
                     famDoc.Close(false);
-                    string productGuid = ACHelper.GetProductGuid(m_doc, m_families[num]);
+                    string productGuid = ACHelper.GetProductGuid(m_doc, m_families[index]);
                     if (m_updateBOPC)
                     {
                         if (m_bopcUpdateResultList.ContainsKey(productGuid))
@@ -312,33 +312,33 @@ namespace TaltaTor.BrowseContent
                         }
                         famDoc.SaveAs(pathName);
                         famDoc.Close(false);
-                        using (Transaction transaction2 = new Transaction(m_doc, "TaltaTor Update"))
+                        using (Transaction transaction = new Transaction(m_doc, "TaltaTor Update"))
                         {
-                            transaction2.Start();
+                            transaction.Start();
                             m_doc.LoadFamily(pathName, new FamilyOption(), out Family _);
-                            transaction2.Commit();
+                            transaction.Commit();
                         }
                         StepProgress();
                     }
                 }
                 catch (Exception ex)
                 {
-                    string productGuid2 = ACHelper.GetProductGuid(m_doc, m_families[num]);
+                    string productGuid = ACHelper.GetProductGuid(m_doc, m_families[index]);
                     if (m_updateBOPC)
                     {
-                        if (m_bopcUpdateResultList.ContainsKey(productGuid2))
+                        if (m_bopcUpdateResultList.ContainsKey(productGuid))
                         {
-                            foreach (CloudUpdateResultItem cloud2 in m_bopcUpdateResultList[productGuid2].clouds)
+                            foreach (CloudUpdateResultItem cloud in m_bopcUpdateResultList[productGuid].clouds)
                             {
-                                cloud2.error = ex.Message;
-                                cloud2.isupdated = false;
+                                cloud.error = ex.Message;
+                                cloud.isupdated = false;
                             }
                         }
                     }
-                    else if (m_productUpdateResultList.ContainsKey(productGuid2))
+                    else if (m_productUpdateResultList.ContainsKey(productGuid))
                     {
-                        m_productUpdateResultList[productGuid2].error = ex.Message;
-                        m_productUpdateResultList[productGuid2].isupdated = false;
+                        m_productUpdateResultList[productGuid].error = ex.Message;
+                        m_productUpdateResultList[productGuid].isupdated = false;
                     }
                 }
             }
@@ -375,8 +375,8 @@ namespace TaltaTor.BrowseContent
             {
                 return;
             }
-            Extension.SetTopMost(this, true);
-            double thresholdHeight = m_paramUpdateStart + (double)m_paramUpdateCount * m_paramUpdateStep;
+            this.SetTopMost(true);
+            double thresholdHeight = m_paramUpdateStart + m_paramUpdateCount * m_paramUpdateStep;
             thresholdHeight = Math.Round(thresholdHeight);
             if (thresholdHeight > 100.0)
             {
@@ -420,19 +420,18 @@ namespace TaltaTor.BrowseContent
             {
                 return;
             }
-            Extension.SetTopMost(this, true);
+            this.SetTopMost(true);
             if (m_backGround)
             {
                 backgroundWorker.ReportProgress((int)p_value);
                 return;
             }
-            double num = p_value;
-            if (num - m_value < 1.0)
+            if (p_value - m_value < 1.0)
             {
                 return;
             }
-            m_browserControl.SetProgress(num);
-            m_value = num;
+            m_browserControl.SetProgress(p_value);
+            m_value = p_value;
             long ticks = DateTime.Now.Ticks;
             do
             {
@@ -444,7 +443,7 @@ namespace TaltaTor.BrowseContent
         /// <summary>
         /// Updates each selected family in its own family document, then every selected element
         /// type inside a single project transaction. Families and types share the range 10..90 of
-        /// the bar, so num counts across both loops.
+        /// the bar, so index counts across both loops.
         /// </summary>
         private void DoUpdateProduct()
         {
@@ -453,8 +452,8 @@ namespace TaltaTor.BrowseContent
                 return;
             }
             // With 3 families and 1 type each item gets 80 / 4 = 20 points.
-            ConfigProgress(10.0, 80.0 / ((double)m_selectedBOFamilies.Count + (double)m_selectedBOElementTypes.Count), p_backGround: true);
-            int num = 0;
+            ConfigProgress(10.0, 80.0 / (m_selectedBOFamilies.Count + m_selectedBOElementTypes.Count), p_backGround: true);
+            int index = 0;
             foreach (Family selectedBOFamily in m_selectedBOFamilies)
             {
                 string productGuid = ACHelper.GetProductGuid(m_doc, selectedBOFamily);
@@ -463,17 +462,17 @@ namespace TaltaTor.BrowseContent
                 if (productGuid == null)
                 {
                     StepProgress();
-                    num++;
+                    index++;
                     continue;
                 }
                 m_productUpdateResultItem = new ProductUpdateResultItem();
                 m_productUpdateResultItem.productguid = productGuid;
                 m_productUpdateResultItem.isupdated = false;
-                if (!m_stop && GetProductParametersInfo(selectedBOFamily, out var p_famDoc, productGuid, num))
+                if (!m_stop && GetProductParametersInfo(selectedBOFamily, out var famDoc, productGuid, index))
                 {
-                    if ((object)p_famDoc != null && !m_famDocs.Contains(p_famDoc))
+                    if ((object)famDoc != null && !m_famDocs.Contains(famDoc))
                     {
-                        m_famDocs.Add(p_famDoc);
+                        m_famDocs.Add(famDoc);
                         m_families.Add(selectedBOFamily);
                     }
                     // Only the first result for a guid is kept. isupdated is true unless the item
@@ -485,7 +484,7 @@ namespace TaltaTor.BrowseContent
                     }
                 }
                 StepProgress();
-                num++;
+                index++;
             }
             if (m_selectedBOElementTypes.Count <= 0)
             {
@@ -498,40 +497,40 @@ namespace TaltaTor.BrowseContent
                 transaction.Start("Update System Parameters");
                 foreach (ElementType selectedBOElementType in m_selectedBOElementTypes)
                 {
-                    string productGuid2 = null;
+                    string productGuid = null;
                     try
                     {
-                        productGuid2 = ACHelper.GetProductGuid(selectedBOElementType);
-                        if (productGuid2 == null)
+                        productGuid = ACHelper.GetProductGuid(selectedBOElementType);
+                        if (productGuid == null)
                         {
                             StepProgress();
-                            num++;
+                            index++;
                             continue;
                         }
                         m_productUpdateResultItem = new ProductUpdateResultItem();
-                        m_productUpdateResultItem.productguid = productGuid2;
+                        m_productUpdateResultItem.productguid = productGuid;
                         m_productUpdateResultItem.isupdated = false;
-                        if (!m_stop && GetProductParametersInfo(selectedBOElementType, productGuid2, num))
+                        if (!m_stop && GetProductParametersInfo(selectedBOElementType, productGuid, index))
                         {
                             m_elementTypes.Add(selectedBOElementType);
-                            if (!m_productUpdateResultList.ContainsKey(productGuid2))
+                            if (!m_productUpdateResultList.ContainsKey(productGuid))
                             {
-                                m_productUpdateResultList.Add(productGuid2, m_productUpdateResultItem);
+                                m_productUpdateResultList.Add(productGuid, m_productUpdateResultItem);
                                 m_productUpdateResultItem.isupdated = m_productUpdateResultItem.error == null;
                             }
                         }
                         StepProgress();
-                        num++;
+                        index++;
                     }
                     catch (Exception ex)
                     {
-                        if (productGuid2 != null && !m_productUpdateResultList.ContainsKey(productGuid2))
+                        if (productGuid != null && !m_productUpdateResultList.ContainsKey(productGuid))
                         {
                             m_productUpdateResultItem.error = ex.Message;
-                            m_productUpdateResultList.Add(productGuid2, m_productUpdateResultItem);
+                            m_productUpdateResultList.Add(productGuid, m_productUpdateResultItem);
                         }
                         StepProgress();
-                        num++;
+                        index++;
                     }
                 }
                 transaction.Commit();
@@ -550,10 +549,9 @@ namespace TaltaTor.BrowseContent
                 return;
             }
             // Each selected cloud gets 80 / count points of the range that starts at 10.
-            ConfigProgress(10.0, 80.0 / (double)m_selectedBOPCs.Count, p_backGround: true);
-            int num = 0;
-            string p_productGuid = null;
-            List<int> p_cloudIds = new List<int>();
+            ConfigProgress(10.0, 80.0 / m_selectedBOPCs.Count, p_backGround: true);
+            string productGuid = null;
+            List<int> cloudIds = new List<int>();
             Family family = null;
             ElementType elementType = null;
             foreach (UpdateBOItem selectedBOPC in m_selectedBOPCs)
@@ -563,66 +561,65 @@ namespace TaltaTor.BrowseContent
                     if (family != null)
                     {
                         Document document = m_doc.EditFamily(family);
-                        if (p_cloudIds.Count != 0 && !m_famDocs.Contains(document))
+                        if (cloudIds.Count != 0 && !m_famDocs.Contains(document))
                         {
                             m_famDocs.Add(document);
                             m_families.Add(family);
-                            p_productGuid = ACHelper.GetProductGuid(m_doc, family);
-                            AddBopcResult(p_productGuid, p_cloudIds);
+                            productGuid = ACHelper.GetProductGuid(m_doc, family);
+                            AddBopcResult(productGuid, cloudIds);
                             if (!m_stop)
                             {
-                                ACBOPCManager.UpdateCloudPropertiesBOPC(family, document, p_productGuid, p_cloudIds, this);
+                                ACBOPCManager.UpdateCloudPropertiesBOPC(family, document, productGuid, cloudIds, this);
                             }
                         }
-                        p_cloudIds = new List<int>();
+                        cloudIds = new List<int>();
                     }
                     family = selectedBOPC.Family;
-                    p_productGuid = selectedBOPC.ProductGuid;
+                    productGuid = selectedBOPC.ProductGuid;
                 }
                 if (selectedBOPC.ElementType?.Id != elementType?.Id)
                 {
-                    if (elementType != null && p_cloudIds.Count != 0 && !m_stop)
+                    if (elementType != null && cloudIds.Count != 0 && !m_stop)
                     {
-                        p_productGuid = ACHelper.GetProductGuid(elementType);
-                        AddBopcResult(p_productGuid, p_cloudIds);
-                        ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, p_productGuid, p_cloudIds, this);
-                        p_cloudIds = new List<int>();
+                        productGuid = ACHelper.GetProductGuid(elementType);
+                        AddBopcResult(productGuid, cloudIds);
+                        ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, productGuid, cloudIds, this);
+                        cloudIds = new List<int>();
                     }
                     elementType = selectedBOPC.ElementType;
-                    p_productGuid = selectedBOPC.ProductGuid;
+                    productGuid = selectedBOPC.ProductGuid;
                 }
                 try
                 {
                     // A CloudId that is not a number is dropped without a message.
-                    int item = int.Parse(selectedBOPC.CloudId);
-                    p_cloudIds.Add(item);
+                    int cloudId = int.Parse(selectedBOPC.CloudId);
+                    cloudIds.Add(cloudId);
                 }
                 catch
                 {
                 }
-                num++;
             }
             // Handles the last family group, which the loop never closes.
             if (family != null)
             {
-                Document document2 = m_doc.EditFamily(family);
-                if (p_cloudIds.Count != 0 && !m_famDocs.Contains(document2))
+                Document document = m_doc.EditFamily(family);
+                if (cloudIds.Count != 0 && !m_famDocs.Contains(document))
                 {
-                    m_famDocs.Add(document2);
+                    m_famDocs.Add(document);
                     m_families.Add(family);
-                    p_productGuid = ACHelper.GetProductGuid(m_doc, family);
-                    AddBopcResult(p_productGuid, p_cloudIds);
+                    productGuid = ACHelper.GetProductGuid(m_doc, family);
+                    AddBopcResult(productGuid, cloudIds);
                     if (!m_stop)
                     {
-                        ACBOPCManager.UpdateCloudPropertiesBOPC(family, document2, p_productGuid, p_cloudIds, this);
+                        ACBOPCManager.UpdateCloudPropertiesBOPC(family, document, productGuid, cloudIds, this);
                     }
                 }
             }
             // Handles the last element type group in the same way.
             if (elementType != null && !m_stop)
             {
-                AddBopcResult(p_productGuid, p_cloudIds);
-                ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, p_productGuid, p_cloudIds, this);
+                AddBopcResult(productGuid, cloudIds);
+                ACBOPCManager.UpdateCloudPropertiesBOPC(elementType, productGuid, cloudIds, this);
             }
         }
 
@@ -635,10 +632,10 @@ namespace TaltaTor.BrowseContent
             m_bopcUpdateResultItem = new BopcUpdateResultItem();
             m_bopcUpdateResultItem.productguid = p_productGuid;
             m_bopcUpdateResultItem.clouds = new List<CloudUpdateResultItem>();
-            foreach (int p_cloudId in p_cloudIds)
+            foreach (int cloudId in p_cloudIds)
             {
                 CloudUpdateResultItem cloudUpdateResultItem = new CloudUpdateResultItem();
-                cloudUpdateResultItem.id = p_cloudId;
+                cloudUpdateResultItem.id = cloudId;
                 cloudUpdateResultItem.isupdated = true;
                 m_bopcUpdateResultItem.clouds.Add(cloudUpdateResultItem);
             }
@@ -667,9 +664,9 @@ namespace TaltaTor.BrowseContent
                 Caption = "TaltaTor® Update"
             };
             progressBar.ShowProgressbar();
-            List<FamilyInstance> list = new List<FamilyInstance>();
-            List<ElementType> list2 = new List<ElementType>();
-            List<string> list3 = new List<string>();
+            List<FamilyInstance> instancesWithoutGuid = new List<FamilyInstance>();
+            List<ElementType> typesWithoutGuid = new List<ElementType>();
+            List<string> productUrls = new List<string>();
             m_docBOFamilies.Clear();
             if (m_activeDoc.ACGetSelectionElements().Count() == 0)
             {
@@ -677,7 +674,7 @@ namespace TaltaTor.BrowseContent
                 ICollection<Element> collection = new FilteredElementCollector(m_doc).WherePasses(elementClassFilter).ToElements();
                 List<ElementType> exportableTypes = m_doc.GetExportableTypes();
                 // With 100 instances and 150 types each element adds 50 / 250 = 0.2.
-                step = 50.0 / (double)(collection.Count() + exportableTypes.Count());
+                step = 50.0 / (collection.Count() + exportableTypes.Count());
                 foreach (Element item in collection)
                 {
                     if (progressBar.IsClosed())
@@ -693,13 +690,13 @@ namespace TaltaTor.BrowseContent
                         string productGuid = ACHelper.GetProductGuid(m_doc, familyInstance.Symbol.Family);
                         if (string.IsNullOrEmpty(productGuid))
                         {
-                            list.Add(familyInstance);
+                            instancesWithoutGuid.Add(familyInstance);
                             continue;
                         }
                         addToBOFamilies(productGuid, familyInstance);
                     }
                 }
-                foreach (ElementType item2 in exportableTypes)
+                foreach (ElementType exportableType in exportableTypes)
                 {
                     if (progressBar.IsClosed())
                     {
@@ -708,21 +705,21 @@ namespace TaltaTor.BrowseContent
                     }
                     progress += step;
                     progressBar.SetProgress(progress);
-                    string productGuid2 = ACHelper.GetProductGuid(item2);
-                    if (DevExtensions.IsEmpty(productGuid2))
+                    string productGuid = ACHelper.GetProductGuid(exportableType);
+                    if (productGuid.IsEmpty())
                     {
-                        list2.Add(item2);
+                        typesWithoutGuid.Add(exportableType);
                     }
                     else
                     {
-                        addToBOTypes(productGuid2, item2);
+                        addToBOTypes(productGuid, exportableType);
                     }
                 }
             }
             else
             {
-                step = 50.0 / (double)m_activeDoc.ACGetSelectionElements().Count();
-                foreach (Element aCGetSelectionElement in m_activeDoc.ACGetSelectionElements())
+                step = 50.0 / m_activeDoc.ACGetSelectionElements().Count();
+                foreach (Element selectedElement in m_activeDoc.ACGetSelectionElements())
                 {
                     if (progressBar.IsClosed())
                     {
@@ -731,18 +728,18 @@ namespace TaltaTor.BrowseContent
                     }
                     progress += step;
                     progressBar.SetProgress(progress);
-                    FamilyInstance familyInstance2 = aCGetSelectionElement as FamilyInstance;
-                    ElementType elementType = aCGetSelectionElement.GetElementType();
-                    if (familyInstance2 != null)
+                    FamilyInstance familyInstance = selectedElement as FamilyInstance;
+                    ElementType elementType = selectedElement.GetElementType();
+                    if (familyInstance != null)
                     {
-                        string productGuid3 = ACHelper.GetProductGuid(m_doc, familyInstance2.Symbol.Family);
-                        if (string.IsNullOrEmpty(productGuid3) && familyInstance2 != null)
+                        string productGuid = ACHelper.GetProductGuid(m_doc, familyInstance.Symbol.Family);
+                        if (string.IsNullOrEmpty(productGuid) && familyInstance != null)
                         {
-                            list.Add(familyInstance2);
+                            instancesWithoutGuid.Add(familyInstance);
                         }
                         else
                         {
-                            addToBOFamilies(productGuid3, familyInstance2);
+                            addToBOFamilies(productGuid, familyInstance);
                         }
                     }
                     else
@@ -751,45 +748,45 @@ namespace TaltaTor.BrowseContent
                         {
                             continue;
                         }
-                        Category category = aCGetSelectionElement.Category;
+                        Category category = selectedElement.Category;
                         if (category != null && category.IsExportable())
                         {
-                            string p_productGuid = ACHelper.GetProductGuid(elementType);
-                            if (DevExtensions.IsEmpty(p_productGuid))
+                            string productGuid = ACHelper.GetProductGuid(elementType);
+                            if (productGuid.IsEmpty())
                             {
-                                list2.Add(elementType);
+                                typesWithoutGuid.Add(elementType);
                             }
                             else
                             {
-                                addToBOTypes(p_productGuid, elementType);
+                                addToBOTypes(productGuid, elementType);
                             }
                         }
                     }
                 }
             }
-            foreach (FamilyInstance item3 in list)
+            foreach (FamilyInstance instance in instancesWithoutGuid)
             {
-                string productUrl = ACHelper.GetProductUrl(m_doc, item3.Symbol.Family);
+                string productUrl = ACHelper.GetProductUrl(m_doc, instance.Symbol.Family);
                 if (!string.IsNullOrEmpty(productUrl))
                 {
-                    list3.Add(productUrl);
+                    productUrls.Add(productUrl);
                 }
             }
-            foreach (ElementType item4 in list2)
+            foreach (ElementType elementType in typesWithoutGuid)
             {
-                string productUrl2 = ACHelper.GetProductUrl(item4);
-                if (!DevExtensions.IsEmpty(productUrl2))
+                string productUrl = ACHelper.GetProductUrl(elementType);
+                if (!productUrl.IsEmpty())
                 {
-                    list3.Add(productUrl2);
+                    productUrls.Add(productUrl);
                 }
             }
             // Fills the URL-to-guid map read by ProductUrl2Guid in the loops below. It must run
             // before them.
-            ACHelper.BuildProductUrl2GuidDictionary(list3);
+            ACHelper.BuildProductUrl2GuidDictionary(productUrls);
             // If no element lacks a guid this divides by zero. That gives infinity, but the loops
             // below then do not run.
-            step = 50.0 / (double)(list.Count() + list2.Count());
-            foreach (FamilyInstance item5 in list)
+            step = 50.0 / (instancesWithoutGuid.Count() + typesWithoutGuid.Count());
+            foreach (FamilyInstance instance in instancesWithoutGuid)
             {
                 if (progressBar.IsClosed())
                 {
@@ -798,17 +795,17 @@ namespace TaltaTor.BrowseContent
                 }
                 progress += step;
                 progressBar.SetProgress(progress);
-                string productUrl3 = ACHelper.GetProductUrl(m_doc, item5.Symbol.Family);
-                if (!string.IsNullOrEmpty(productUrl3))
+                string productUrl = ACHelper.GetProductUrl(m_doc, instance.Symbol.Family);
+                if (!string.IsNullOrEmpty(productUrl))
                 {
-                    string text = ACHelper.ProductUrl2Guid(productUrl3);
-                    if (!string.IsNullOrEmpty(text))
+                    string productGuid = ACHelper.ProductUrl2Guid(productUrl);
+                    if (!string.IsNullOrEmpty(productGuid))
                     {
-                        addToBOFamilies(text, item5);
+                        addToBOFamilies(productGuid, instance);
                     }
                 }
             }
-            foreach (ElementType item6 in list2)
+            foreach (ElementType elementType in typesWithoutGuid)
             {
                 if (progressBar.IsClosed())
                 {
@@ -817,13 +814,13 @@ namespace TaltaTor.BrowseContent
                 }
                 progress += step;
                 progressBar.SetProgress(progress);
-                string productUrl4 = ACHelper.GetProductUrl(item6);
-                if (!DevExtensions.IsEmpty(productUrl4))
+                string productUrl = ACHelper.GetProductUrl(elementType);
+                if (!productUrl.IsEmpty())
                 {
-                    string p_productGuid2 = ACHelper.ProductUrl2Guid(productUrl4);
-                    if (!DevExtensions.IsEmpty(p_productGuid2))
+                    string productGuid = ACHelper.ProductUrl2Guid(productUrl);
+                    if (!productGuid.IsEmpty())
                     {
-                        addToBOTypes(p_productGuid2, item6);
+                        addToBOTypes(productGuid, elementType);
                     }
                 }
             }
@@ -839,42 +836,42 @@ namespace TaltaTor.BrowseContent
         {
             if (!m_updateBOPC)
             {
-                int bOEditionNumber = ACHelper.GetBOEditionNumber(p_familyInst.Symbol);
-                string text = ((Element)p_familyInst.Symbol.Family).Name + UpdateBOItem.SEPARATOR + p_productGuid;
-                if (!m_docBOFamilies.ContainsKey(text))
+                int editionNumber = ACHelper.GetBOEditionNumber(p_familyInst.Symbol);
+                string key = ((Element)p_familyInst.Symbol.Family).Name + UpdateBOItem.SEPARATOR + p_productGuid;
+                if (!m_docBOFamilies.ContainsKey(key))
                 {
                     UpdateBOItem updateBOItem = new UpdateBOItem();
                     updateBOItem.ProductGuid = p_productGuid;
-                    updateBOItem.EditionNumber = bOEditionNumber;
+                    updateBOItem.EditionNumber = editionNumber;
                     updateBOItem.Family = p_familyInst.Symbol.Family;
-                    m_docBOFamilies.Add(text, updateBOItem);
+                    m_docBOFamilies.Add(key, updateBOItem);
                 }
-                else if (bOEditionNumber < m_docBOFamilies[text].EditionNumber)
+                else if (editionNumber < m_docBOFamilies[key].EditionNumber)
                 {
-                    m_docBOFamilies[text].EditionNumber = bOEditionNumber;
+                    m_docBOFamilies[key].EditionNumber = editionNumber;
                 }
                 return;
             }
-            ACBOPCClouds bOPCClouds = ACBOPCManager.getBOPCClouds(p_familyInst.Symbol.Family);
-            if (bOPCClouds == null || bOPCClouds.Items.Count == 0)
+            ACBOPCClouds clouds = ACBOPCManager.getBOPCClouds(p_familyInst.Symbol.Family);
+            if (clouds == null || clouds.Items.Count == 0)
             {
                 return;
             }
-            foreach (ACBOPCCloud item in bOPCClouds.Items)
+            foreach (ACBOPCCloud cloud in clouds.Items)
             {
-                string text2 = ((Element)p_familyInst.Symbol.Family).Name + UpdateBOItem.SEPARATOR + p_productGuid + UpdateBOItem.SEPARATOR + item.CloudId;
-                int cloudEditionNumber = ACHelper.GetCloudEditionNumber(p_familyInst.Symbol, item.Name);
-                if (!m_docBOFamilies.ContainsKey(text2))
+                string key = ((Element)p_familyInst.Symbol.Family).Name + UpdateBOItem.SEPARATOR + p_productGuid + UpdateBOItem.SEPARATOR + cloud.CloudId;
+                int cloudEditionNumber = ACHelper.GetCloudEditionNumber(p_familyInst.Symbol, cloud.Name);
+                if (!m_docBOFamilies.ContainsKey(key))
                 {
-                    UpdateBOItem updateBOItem2 = new UpdateBOItem();
-                    updateBOItem2.ProductGuid = p_productGuid;
-                    updateBOItem2.EditionNumber = cloudEditionNumber;
-                    updateBOItem2.Family = p_familyInst.Symbol.Family;
-                    m_docBOFamilies.Add(text2, updateBOItem2);
+                    UpdateBOItem updateBOItem = new UpdateBOItem();
+                    updateBOItem.ProductGuid = p_productGuid;
+                    updateBOItem.EditionNumber = cloudEditionNumber;
+                    updateBOItem.Family = p_familyInst.Symbol.Family;
+                    m_docBOFamilies.Add(key, updateBOItem);
                 }
-                else if (cloudEditionNumber < m_docBOFamilies[text2].EditionNumber)
+                else if (cloudEditionNumber < m_docBOFamilies[key].EditionNumber)
                 {
-                    m_docBOFamilies[text2].EditionNumber = cloudEditionNumber;
+                    m_docBOFamilies[key].EditionNumber = cloudEditionNumber;
                 }
             }
         }
@@ -887,42 +884,42 @@ namespace TaltaTor.BrowseContent
         {
             if (!m_updateBOPC)
             {
-                int bOEditionNumber = ACHelper.GetBOEditionNumber(p_elemType);
-                string text = ((Element)p_elemType).Name + UpdateBOItem.SEPARATOR + p_productGuid;
-                if (!m_docBOFamilies.ContainsKey(text))
+                int editionNumber = ACHelper.GetBOEditionNumber(p_elemType);
+                string key = ((Element)p_elemType).Name + UpdateBOItem.SEPARATOR + p_productGuid;
+                if (!m_docBOFamilies.ContainsKey(key))
                 {
                     UpdateBOItem updateBOItem = new UpdateBOItem();
                     updateBOItem.ProductGuid = p_productGuid;
-                    updateBOItem.EditionNumber = bOEditionNumber;
+                    updateBOItem.EditionNumber = editionNumber;
                     updateBOItem.ElementType = p_elemType;
-                    m_docBOFamilies.Add(text, updateBOItem);
+                    m_docBOFamilies.Add(key, updateBOItem);
                 }
-                else if (bOEditionNumber < m_docBOFamilies[text].EditionNumber)
+                else if (editionNumber < m_docBOFamilies[key].EditionNumber)
                 {
-                    m_docBOFamilies[text].EditionNumber = bOEditionNumber;
+                    m_docBOFamilies[key].EditionNumber = editionNumber;
                 }
                 return;
             }
-            ACBOPCClouds bOPCClouds = ACBOPCManager.getBOPCClouds(p_elemType);
-            if (bOPCClouds == null || bOPCClouds.Items.Count == 0)
+            ACBOPCClouds clouds = ACBOPCManager.getBOPCClouds(p_elemType);
+            if (clouds == null || clouds.Items.Count == 0)
             {
                 return;
             }
-            foreach (ACBOPCCloud item in bOPCClouds.Items)
+            foreach (ACBOPCCloud cloud in clouds.Items)
             {
-                string text2 = ((Element)p_elemType).Name + UpdateBOItem.SEPARATOR + p_productGuid + UpdateBOItem.SEPARATOR + item.CloudId;
-                int cloudEditionNumber = ACHelper.GetCloudEditionNumber(p_elemType, item.Name);
-                if (!m_docBOFamilies.ContainsKey(text2))
+                string key = ((Element)p_elemType).Name + UpdateBOItem.SEPARATOR + p_productGuid + UpdateBOItem.SEPARATOR + cloud.CloudId;
+                int cloudEditionNumber = ACHelper.GetCloudEditionNumber(p_elemType, cloud.Name);
+                if (!m_docBOFamilies.ContainsKey(key))
                 {
-                    UpdateBOItem updateBOItem2 = new UpdateBOItem();
-                    updateBOItem2.ProductGuid = p_productGuid;
-                    updateBOItem2.EditionNumber = cloudEditionNumber;
-                    updateBOItem2.ElementType = p_elemType;
-                    m_docBOFamilies.Add(text2, updateBOItem2);
+                    UpdateBOItem updateBOItem = new UpdateBOItem();
+                    updateBOItem.ProductGuid = p_productGuid;
+                    updateBOItem.EditionNumber = cloudEditionNumber;
+                    updateBOItem.ElementType = p_elemType;
+                    m_docBOFamilies.Add(key, updateBOItem);
                 }
-                else if (cloudEditionNumber < m_docBOFamilies[text2].EditionNumber)
+                else if (cloudEditionNumber < m_docBOFamilies[key].EditionNumber)
                 {
-                    m_docBOFamilies[text2].EditionNumber = cloudEditionNumber;
+                    m_docBOFamilies[key].EditionNumber = cloudEditionNumber;
                 }
             }
         }
@@ -959,34 +956,34 @@ namespace TaltaTor.BrowseContent
                 errorDialog.Display();
                 return;
             }
-            SortedDictionary<string, UpdateBOItem> sortedDictionary = new SortedDictionary<string, UpdateBOItem>();
+            SortedDictionary<string, UpdateBOItem> updateItems = new SortedDictionary<string, UpdateBOItem>();
             foreach (string key in m_docBOFamilies.Keys)
             {
                 // Index 1 is the guid only when the name before it holds no '*'.
-                string text = key.Split(UpdateBOItem.SEPARATOR)[1];
-                string key2;
+                string productGuid = key.Split(UpdateBOItem.SEPARATOR)[1];
+                string updateKey;
                 if (!m_updateBOPC)
                 {
-                    key2 = text;
+                    updateKey = productGuid;
                 }
                 else
                 {
-                    string text2 = key.Split(UpdateBOItem.SEPARATOR)[2];
-                    key2 = text + UpdateBOItem.SEPARATOR + text2;
+                    string cloudId = key.Split(UpdateBOItem.SEPARATOR)[2];
+                    updateKey = productGuid + UpdateBOItem.SEPARATOR + cloudId;
                 }
                 UpdateBOItem updateBOItem = new UpdateBOItem();
-                updateBOItem.ProductGuid = text;
+                updateBOItem.ProductGuid = productGuid;
                 if (m_docBOFamilies.ContainsKey(key))
                 {
                     updateBOItem.EditionNumber = m_docBOFamilies[key].EditionNumber;
-                    if (!sortedDictionary.ContainsKey(key2))
+                    if (!updateItems.ContainsKey(updateKey))
                     {
-                        sortedDictionary.Add(key2, updateBOItem);
+                        updateItems.Add(updateKey, updateBOItem);
                     }
                 }
             }
             SelectForUpdate selectForUpdate = new SelectForUpdate();
-            selectForUpdate.UpdateItems = sortedDictionary;
+            selectForUpdate.UpdateItems = updateItems;
             selectForUpdate.IsSelected = m_activeDoc.ACGetSelectionElements().Count != 0;
             selectForUpdate.IsUpdateCloud = m_updateBOPC;
             selectForUpdate.Show();
@@ -1006,29 +1003,29 @@ namespace TaltaTor.BrowseContent
             }
             if (!m_updateBOPC)
             {
-                foreach (string key3 in m_docBOFamilies.Keys)
+                foreach (string key in m_docBOFamilies.Keys)
                 {
-                    string text3 = key3.Split(UpdateBOItem.SEPARATOR)[1];
-                    if (!selectForUpdate.SelectedUpdateItems.ContainsKey(text3))
+                    string guid = key.Split(UpdateBOItem.SEPARATOR)[1];
+                    if (!selectForUpdate.SelectedUpdateItems.ContainsKey(guid))
                     {
                         continue;
                     }
-                    UpdateBOItem updateBOItem2 = selectForUpdate.SelectedUpdateItems[text3];
-                    if (!updateBOItem2.UpdateAll)
+                    UpdateBOItem selectedItem = selectForUpdate.SelectedUpdateItems[guid];
+                    if (!selectedItem.UpdateAll)
                     {
-                        if (!m_docBOFamilies.ContainsKey(key3) || m_selectedBOFamilies.Contains(m_docBOFamilies[key3].Family))
+                        if (!m_docBOFamilies.ContainsKey(key) || m_selectedBOFamilies.Contains(m_docBOFamilies[key].Family))
                         {
                             continue;
                         }
-                        Family family = m_docBOFamilies[key3].Family;
-                        ElementType elementType = m_docBOFamilies[key3].ElementType;
+                        Family family = m_docBOFamilies[key].Family;
+                        ElementType elementType = m_docBOFamilies[key].ElementType;
                         if (family != null)
                         {
                             m_selectedBOFamilies.Add(family);
                         }
                         else if (elementType != null)
                         {
-                            m_selectedBOElementTypes.Add(m_docBOFamilies[key3].ElementType);
+                            m_selectedBOElementTypes.Add(m_docBOFamilies[key].ElementType);
                         }
                         continue;
                     }
@@ -1036,27 +1033,27 @@ namespace TaltaTor.BrowseContent
                     // carries this guid, each added once.
                     FilteredElementCollector filteredElementCollector = new FilteredElementCollector(m_doc);
                     filteredElementCollector.OfClass(typeof(Family));
-                    foreach (Family item in filteredElementCollector.ToElements())
+                    foreach (Family family in filteredElementCollector.ToElements())
                     {
-                        string productGuid = ACHelper.GetProductGuid(m_doc, item);
-                        if (!string.IsNullOrEmpty(productGuid) && productGuid.Equals(updateBOItem2.ProductGuid))
+                        string productGuid = ACHelper.GetProductGuid(m_doc, family);
+                        if (!string.IsNullOrEmpty(productGuid) && productGuid.Equals(selectedItem.ProductGuid))
                         {
-                            string key4 = ((Element)item).Name + UpdateBOItem.SEPARATOR + productGuid;
-                            if (m_docBOFamilies.ContainsKey(key4) && !m_selectedBOFamilies.Contains(m_docBOFamilies[key4].Family))
+                            string familyKey = ((Element)family).Name + UpdateBOItem.SEPARATOR + productGuid;
+                            if (m_docBOFamilies.ContainsKey(familyKey) && !m_selectedBOFamilies.Contains(m_docBOFamilies[familyKey].Family))
                             {
-                                m_selectedBOFamilies.Add(m_docBOFamilies[key4].Family);
+                                m_selectedBOFamilies.Add(m_docBOFamilies[familyKey].Family);
                             }
                         }
                     }
                     foreach (ElementType exportableType in m_doc.GetExportableTypes())
                     {
-                        string productGuid2 = ACHelper.GetProductGuid(exportableType);
-                        if (!DevExtensions.IsEmpty(productGuid2) && productGuid2.Equals(updateBOItem2.ProductGuid))
+                        string productGuid = ACHelper.GetProductGuid(exportableType);
+                        if (!productGuid.IsEmpty() && productGuid.Equals(selectedItem.ProductGuid))
                         {
-                            string key5 = ((Element)exportableType).Name + UpdateBOItem.SEPARATOR + productGuid2;
-                            if (m_docBOFamilies.ContainsKey(key5) && !m_selectedBOElementTypes.Contains(m_docBOFamilies[key5].ElementType))
+                            string typeKey = ((Element)exportableType).Name + UpdateBOItem.SEPARATOR + productGuid;
+                            if (m_docBOFamilies.ContainsKey(typeKey) && !m_selectedBOElementTypes.Contains(m_docBOFamilies[typeKey].ElementType))
                             {
-                                m_selectedBOElementTypes.Add(m_docBOFamilies[key5].ElementType);
+                                m_selectedBOElementTypes.Add(m_docBOFamilies[typeKey].ElementType);
                             }
                         }
                     }
@@ -1066,24 +1063,24 @@ namespace TaltaTor.BrowseContent
             // One entry per selected cloud, in the sorted key order of m_docBOFamilies. That order
             // keeps the entries of one family next to each other for DoUpdateBOPC.
             m_selectedBOPCs = new List<UpdateBOItem>();
-            foreach (string key6 in m_docBOFamilies.Keys)
+            foreach (string key in m_docBOFamilies.Keys)
             {
-                string text4 = key6.Split(UpdateBOItem.SEPARATOR)[1];
-                string text5 = key6.Split(UpdateBOItem.SEPARATOR)[2];
-                UpdateBOItem updateBOItem3 = new UpdateBOItem();
-                string key7 = text4 + UpdateBOItem.SEPARATOR + text5;
-                if (!selectForUpdate.SelectedUpdateItems.ContainsKey(key7) || !m_docBOFamilies.ContainsKey(key6))
+                string productGuid = key.Split(UpdateBOItem.SEPARATOR)[1];
+                string cloudId = key.Split(UpdateBOItem.SEPARATOR)[2];
+                UpdateBOItem updateBOItem = new UpdateBOItem();
+                string updateKey = productGuid + UpdateBOItem.SEPARATOR + cloudId;
+                if (!selectForUpdate.SelectedUpdateItems.ContainsKey(updateKey) || !m_docBOFamilies.ContainsKey(key))
                 {
                     continue;
                 }
-                UpdateBOItem updateBOItem4 = selectForUpdate.SelectedUpdateItems[key7];
-                updateBOItem3.ProductGuid = updateBOItem4.ProductGuid;
-                updateBOItem3.CloudId = updateBOItem4.CloudId;
-                updateBOItem3.EditionNumber = updateBOItem4.EditionNumber;
-                updateBOItem3.UpdateAll = updateBOItem4.UpdateAll;
-                updateBOItem3.Family = m_docBOFamilies[key6].Family;
-                updateBOItem3.ElementType = m_docBOFamilies[key6].ElementType;
-                m_selectedBOPCs.Add(updateBOItem3);
+                UpdateBOItem selectedItem = selectForUpdate.SelectedUpdateItems[updateKey];
+                updateBOItem.ProductGuid = selectedItem.ProductGuid;
+                updateBOItem.CloudId = selectedItem.CloudId;
+                updateBOItem.EditionNumber = selectedItem.EditionNumber;
+                updateBOItem.UpdateAll = selectedItem.UpdateAll;
+                updateBOItem.Family = m_docBOFamilies[key].Family;
+                updateBOItem.ElementType = m_docBOFamilies[key].ElementType;
+                m_selectedBOPCs.Add(updateBOItem);
             }
         }
 
@@ -1094,7 +1091,7 @@ namespace TaltaTor.BrowseContent
         /// </summary>
         private ACObjects GetParametersFromServer(string p_productId)
         {
-            ACObjects aCObjects = null;
+            ACObjects acObjects = null;
             TaltaTorInfoRequest taltaTorInfoRequest = new TaltaTorInfoRequest();
             taltaTorInfoRequest.AddProduct(p_productId);
             using (WebClient webClient = new WebClient())
@@ -1105,16 +1102,16 @@ namespace TaltaTor.BrowseContent
                     webClient.Headers.Add(HttpRequestHeader.Authorization, Auth.GetBearer());
                     webClient.Headers.Add(HttpRequestHeader.ContentType, "application/json");
                     TaltaTorInfoResponse taltaTorInfoResponse = JsonConvert.DeserializeObject<TaltaTorInfoResponse>(webClient.UploadString(new Uri(Defined.apiprotocol + Defined.webapi + Defined.API_POST_PRODUCT_INFO), "POST", taltaTorInfoRequest.GetJson()));
-                    aCObjects = new ACObjects();
-                    foreach (TaltaTor.Service.AppApi.Dto.TaltaTor @object in taltaTorInfoResponse.Objects)
+                    acObjects = new ACObjects();
+                    foreach (TaltaTor.Service.AppApi.Dto.TaltaTor product in taltaTorInfoResponse.Objects)
                     {
-                        ACObject aCObject = new ACObject();
-                        aCObject.ProductId = @object.ProductId;
-                        aCObject.ModifyType = @object.ModifyType;
-                        aCObject.Parameters = new ACParameters();
-                        foreach (TaltaTor.Service.AppApi.Dto.BIMParameter parameter in @object.Parameters)
+                        ACObject acObject = new ACObject();
+                        acObject.ProductId = product.ProductId;
+                        acObject.ModifyType = product.ModifyType;
+                        acObject.Parameters = new ACParameters();
+                        foreach (TaltaTor.Service.AppApi.Dto.BIMParameter parameter in product.Parameters)
                         {
-                            ACParameter item = new ACParameter
+                            ACParameter acParameter = new ACParameter
                             {
                                 BIMParameterName = parameter.BIMParameterName,
                                 BIMParameterValue = parameter.BIMParameterValue,
@@ -1130,9 +1127,9 @@ namespace TaltaTor.BrowseContent
                                 VariableStyle = parameter.VariableStyle,
                                 VariableType = parameter.VariableType
                             };
-                            aCObject.Parameters.Add(item);
+                            acObject.Parameters.Add(acParameter);
                         }
-                        aCObjects.Add(aCObject);
+                        acObjects.Add(acObject);
                     }
                 }
                 catch
@@ -1144,7 +1141,7 @@ namespace TaltaTor.BrowseContent
                     return null;
                 }
             }
-            return aCObjects;
+            return acObjects;
         }
 
         /// <summary>
@@ -1152,13 +1149,13 @@ namespace TaltaTor.BrowseContent
         /// when the stored edition differs from the server's EDITIONNUMBER. An empty server edition
         /// means no update. SingleOrDefault throws when the server sends the name twice.
         /// </summary>
-        private bool NeedParamUpdate(Family p_family, ACObjects p_Objects)
+        private bool NeedParamUpdate(Family p_family, ACObjects p_objects)
         {
-            if (p_Objects.Count == 0)
+            if (p_objects.Count == 0)
             {
                 return false;
             }
-            ACParameters aCParameters = p_Objects.FirstOrDefault().Parameters;
+            ACParameters parameters = p_objects.FirstOrDefault().Parameters;
             FamilySymbol firstFamilySymbol = ACHelper.GetFirstFamilySymbol(m_doc, p_family);
             if (firstFamilySymbol == null)
             {
@@ -1170,17 +1167,17 @@ namespace TaltaTor.BrowseContent
                 return true;
             }
             // Edition number may be stored as text or as an integer, so both are read.
-            string text = parameter.AsString();
-            if (text == null)
+            string editionNumber = parameter.AsString();
+            if (editionNumber == null)
             {
-                text = parameter.AsInteger().ToString();
+                editionNumber = parameter.AsInteger().ToString();
             }
-            ACParameter aCParameter = aCParameters.SingleOrDefault((ACParameter p) => p.BIMParameterName.ToUpper() == "EDITIONNUMBER");
-            if (aCParameter == null || string.IsNullOrEmpty(aCParameter.BIMParameterValue))
+            ACParameter editionParameter = parameters.SingleOrDefault(p => p.BIMParameterName.ToUpper() == "EDITIONNUMBER");
+            if (editionParameter == null || string.IsNullOrEmpty(editionParameter.BIMParameterValue))
             {
                 return false;
             }
-            if (!string.IsNullOrEmpty(text) && text.Equals(aCParameter.BIMParameterValue))
+            if (!string.IsNullOrEmpty(editionNumber) && editionNumber.Equals(editionParameter.BIMParameterValue))
             {
                 return false;
             }
@@ -1191,31 +1188,31 @@ namespace TaltaTor.BrowseContent
         /// Same test for an element type. Unlike the family version, an empty stored edition here
         /// gives no update.
         /// </summary>
-        private bool NeedParamUpdate(ElementType p_elementType, ACObjects p_Objects)
+        private bool NeedParamUpdate(ElementType p_elementType, ACObjects p_objects)
         {
-            if (p_Objects.Count > 0)
+            if (p_objects.Count > 0)
             {
-                ACParameters aCParameters = p_Objects.FirstOrDefault().Parameters;
+                ACParameters parameters = p_objects.FirstOrDefault().Parameters;
                 Parameter parameter = p_elementType.ACGetParameter("Edition number");
                 if (parameter == null)
                 {
                     return true;
                 }
-                string text = parameter.AsString();
-                if (text == null)
+                string editionNumber = parameter.AsString();
+                if (editionNumber == null)
                 {
-                    text = parameter.AsInteger().ToString();
+                    editionNumber = parameter.AsInteger().ToString();
                 }
-                ACParameter aCParameter = aCParameters.SingleOrDefault((ACParameter p) => p.BIMParameterName.ToUpper() == "EDITIONNUMBER");
-                if (aCParameter == null || string.IsNullOrEmpty(aCParameter.BIMParameterValue))
-                {
-                    return false;
-                }
-                if (!string.IsNullOrEmpty(text) && text.Equals(aCParameter.BIMParameterValue))
+                ACParameter editionParameter = parameters.SingleOrDefault(p => p.BIMParameterName.ToUpper() == "EDITIONNUMBER");
+                if (editionParameter == null || string.IsNullOrEmpty(editionParameter.BIMParameterValue))
                 {
                     return false;
                 }
-                if (!text.IsEmpty() && !text.IsEqualTo(aCParameter.BIMParameterValue))
+                if (!string.IsNullOrEmpty(editionNumber) && editionNumber.Equals(editionParameter.BIMParameterValue))
+                {
+                    return false;
+                }
+                if (!editionNumber.IsEmpty() && !editionNumber.IsEqualTo(editionParameter.BIMParameterValue))
                 {
                     return true;
                 }
@@ -1248,7 +1245,7 @@ namespace TaltaTor.BrowseContent
             LogModel.Start("Update", "Begin");
             // The manager's progress range starts where this item's slice begins. With start 10,
             // step 20 and p_count 2, its reports begin at 10 + 2 * 20 = 50 and span 20 points.
-            m_FamilyManager.UpdateParameters(m_doc, p_family, p_famDoc, backgroundWorker, m_paramUpdateStart + (double)p_count * m_paramUpdateStep, m_paramUpdateStep);
+            m_FamilyManager.UpdateParameters(m_doc, p_family, p_famDoc, backgroundWorker, m_paramUpdateStart + p_count * m_paramUpdateStep, m_paramUpdateStep);
             LogModel.End("Update", "End");
             return true;
         }
@@ -1271,7 +1268,7 @@ namespace TaltaTor.BrowseContent
                 return false;
             }
             m_FamilyManager = new ACFamilyManager(parametersFromServer);
-            m_FamilyManager.UpdateParameters(m_doc, p_elementType, backgroundWorker, m_paramUpdateStart + (double)p_count * m_paramUpdateStep, m_paramUpdateStep);
+            m_FamilyManager.UpdateParameters(m_doc, p_elementType, backgroundWorker, m_paramUpdateStart + p_count * m_paramUpdateStep, m_paramUpdateStep);
             return true;
         }
 
