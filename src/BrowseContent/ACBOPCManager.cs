@@ -29,7 +29,6 @@ namespace TaltaTor.BrowseContent
 
             if (m_firstSelFInst == null && m_firstSelElemType == null) return null;
 
-            ACBOPCSchemaManager BOPCSchemaMgr = new ACBOPCSchemaManager();
             string prodguid = string.Empty;
 
             if (m_firstSelFInst != null)
@@ -177,7 +176,7 @@ namespace TaltaTor.BrowseContent
                     trans.Start();
 
                     double progressBase = 10;
-                    double progressDelta = (double)80 / CloudProperties.BOPCPropertyList.Count(); ;
+                    double progressDelta = 80.0 / CloudProperties.BOPCPropertyList.Count();
                     double finalprogressValue;
 
                     uint setResult = SetorUpdateCloudPropertiesBOPC(m_firstSelFInst.Symbol.Family, famDoc, CloudProperties, progressbar, progressBase, progressDelta, out finalprogressValue);
@@ -208,7 +207,7 @@ namespace TaltaTor.BrowseContent
                 progressbar.SetProgress(10);
 
                 double progressBase = 10;
-                double progressDelta = (double)80 / CloudProperties.BOPCPropertyList.Count(); ;
+                double progressDelta = 80.0 / CloudProperties.BOPCPropertyList.Count();
                 double finalprogressValue;
 
                 using (Transaction trans = new Transaction(m_firstSelElemType.Document))
@@ -297,7 +296,7 @@ namespace TaltaTor.BrowseContent
                 if (paramCount == 0) return 0;
 
                 double progressBase = 10;
-                double progressDelta = (double)80 / paramCount;
+                double progressDelta = 80.0 / paramCount;
                 double finalprogressValue = 0;
 
                 foreach (ACBOPCProperties ACBOPCProps in ACBOPCPropsList)
@@ -339,7 +338,7 @@ namespace TaltaTor.BrowseContent
                 if (paramCount == 0) return 0;
 
                 double progressBase = 10;
-                double progressDelta = (double)80 / paramCount;
+                double progressDelta = 80.0 / paramCount;
                 double finalprogressValue = 0;
 
                 foreach (ACBOPCProperties ACBOPCProps in ACBOPCPropsList)
@@ -477,7 +476,6 @@ namespace TaltaTor.BrowseContent
                                     break;
                                 }
                             }
-                            if (success) success = true;
                         }
                     }
                     if (success)
@@ -516,7 +514,6 @@ namespace TaltaTor.BrowseContent
                                     break;
                                 }
                             }
-                            if (success) success = true;
                         }
                     }
                     if (success)
@@ -820,8 +817,7 @@ namespace TaltaTor.BrowseContent
                             if (!ACHelper.IsValidParameters(parameter.RevitName))
                                 continue;
 
-                            ExternalDefinition externalDefinition = default(ExternalDefinition);
-                            externalDefinition = (ExternalDefinition)definitions.SingleOrDefault(d => d.Name == parameter.RevitName);
+                            ExternalDefinition externalDefinition = (ExternalDefinition)definitions.SingleOrDefault(d => d.Name == parameter.RevitName);
 
                             if (externalDefinition == null || bopcPropertyItem.VariableGuid != Guid.Empty && externalDefinition.GUID != bopcPropertyItem.VariableGuid)
                             {
@@ -956,7 +952,7 @@ namespace TaltaTor.BrowseContent
                             // Create parameter if the first instance doesn't have such
                             if (instances.First().GetParameterByName(parameter.RevitName) == null)
                             {
-                                var iso = TaltaTor.Library.ParameterUtils.CreateParameter(p_elemType.Document.GetUiApplication(),
+                                TaltaTor.Library.ParameterUtils.CreateParameter(p_elemType.Document.GetUiApplication(),
                                     paramModel, false);
                             }
 
@@ -973,7 +969,7 @@ namespace TaltaTor.BrowseContent
                             var p = p_elemType.GetParameterByName(parameter.RevitName);
                             if (p == null)
                             {
-                                var iso = TaltaTor.Library.ParameterUtils.CreateParameter(p_elemType.Document.GetUiApplication(), paramModel, false);
+                                TaltaTor.Library.ParameterUtils.CreateParameter(p_elemType.Document.GetUiApplication(), paramModel, false);
                                 p = p_elemType.GetParameterByName(parameter.RevitName);
                             }
                             if (p != null)
@@ -994,8 +990,8 @@ namespace TaltaTor.BrowseContent
 
         private static void ReloadLibrary(string p_pathName)
         {
-            Family OutParam;
-            m_activeUIDoc.Document.LoadFamily(p_pathName, new FamilyOption(), out OutParam);
+            Family family;
+            m_activeUIDoc.Document.LoadFamily(p_pathName, new FamilyOption(), out family);
         }
 
         private static void ReloadLibrary(Document p_famdoc)

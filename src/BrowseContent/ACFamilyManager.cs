@@ -22,9 +22,9 @@ namespace TaltaTor.BrowseContent
       
         #endregion
 
-        public ACFamilyManager(ACObjects pObjects)
+        public ACFamilyManager(ACObjects p_objects)
         {
-            ObjectsServerData = pObjects;
+            ObjectsServerData = p_objects;
         }
 
         /// <summary>
@@ -77,25 +77,25 @@ namespace TaltaTor.BrowseContent
                                     definition = (ExternalDefinition)ACHelper.CreateSharedParametersDefinitionIfDoesNotExist(p_familyDocument.Application.SharedParametersFilename, parameter, sharedparametergroup, parameterSettings);
                                 }
                                 if (definition == null) { continue; }
-                                FamilyParameter parameter2 = null;
+                                FamilyParameter famParameter = null;
                                 foreach (FamilyParameter familyParameter in familymanager.Parameters)
                                 {
                                     // Matching here ignores case, while the definition lookup
                                     // above compares names exactly.
                                     if (parameter.RevitName.Equals(familyParameter.Definition.Name, StringComparison.OrdinalIgnoreCase))
                                     {
-                                        parameter2 = familyParameter;
+                                        famParameter = familyParameter;
                                         break;
                                     }
                                 }
-                                if (parameter2 == null)
+                                if (famParameter == null)
                                 {
-                                    parameter2 = familymanager.AddParameter(definition, ACHelper.GetParameterGroup(parameter), false);
+                                    famParameter = familymanager.AddParameter(definition, ACHelper.GetParameterGroup(parameter), false);
                                 }
-                                else if ((parameter2.Definition.ParameterType != ACHelper.GetParameterType(parameter)) || (parameter2.Definition.ParameterGroup != ACHelper.GetParameterGroup(parameter)))
+                                else if ((famParameter.Definition.ParameterType != ACHelper.GetParameterType(parameter)) || (famParameter.Definition.ParameterGroup != ACHelper.GetParameterGroup(parameter)))
                                 {
-                                    familymanager.RemoveParameter(parameter2);
-                                    parameter2 = familymanager.AddParameter(definition, ACHelper.GetParameterGroup(parameter), false);
+                                    familymanager.RemoveParameter(famParameter);
+                                    famParameter = familymanager.AddParameter(definition, ACHelper.GetParameterGroup(parameter), false);
                                 }
                                 // Obsolete parameters are handled after the add/replace step, so
                                 // an obsolete parameter may be added or replaced and then removed
@@ -103,16 +103,16 @@ namespace TaltaTor.BrowseContent
                                 // set.
                                 if (parameter.Obsolete)
                                 {
-                                    if (parameter2 != null)
+                                    if (famParameter != null)
                                     {
-                                        familymanager.RemoveParameter(parameter2);
+                                        familymanager.RemoveParameter(famParameter);
                                     }
-                                    parameter2 = null;
+                                    famParameter = null;
                                 }
 
-                                if ((parameter2 != null) && (ACHelper.IsNeededToSetParameterValue(p_doc, p_family, parameter)))
+                                if ((famParameter != null) && (ACHelper.IsNeededToSetParameterValue(p_doc, p_family, parameter)))
                                 {
-                                    ACHelper.SetParameterValue(familymanager, parameter2, parameter, parameterSettings);
+                                    ACHelper.SetParameterValue(familymanager, famParameter, parameter, parameterSettings);
                                 }
                               
                             }
@@ -125,7 +125,7 @@ namespace TaltaTor.BrowseContent
                             // 10 parameters gives 45, 50 ... 90. Parameters rejected by
                             // IsValidParameters are not counted, so the end value may fall short
                             // of start + step.
-                            this.ProgressValue = (int)(p_paramUpdateStart + (double)i * (p_paramUpdateStep / (double)ListParameters.Count));
+                            this.ProgressValue = (int)(p_paramUpdateStart + i * (p_paramUpdateStep / ListParameters.Count));
                             p_backgroundworker.ReportProgress(ProgressValue);
                         }
                     }
@@ -144,10 +144,10 @@ namespace TaltaTor.BrowseContent
         }
 
         /// <summary>
-        /// Type-parameter variant working directly in m_doc. It opens no transaction of its own, so
+        /// Type-parameter variant working directly in p_doc. It opens no transaction of its own, so
         /// the caller or the ParameterUtils calls must supply one.
         /// </summary>
-        internal void UpdateParameters(Document m_doc, ElementType p_elementType, BackgroundWorker p_backgroundworker, double p_paramUpdateStart, double p_paramUpdateStep)
+        internal void UpdateParameters(Document p_doc, ElementType p_elementType, BackgroundWorker p_backgroundworker, double p_paramUpdateStart, double p_paramUpdateStep)
         {
             if (ObjectsServerData.Count == 0)
             {
@@ -158,21 +158,21 @@ namespace TaltaTor.BrowseContent
                 ParametersModel parameterSettings = TaltaTor.Config.Instance.GetParameterSettings();
                 // Called only so the shared parameters file and group exist; its definitions are
                 // not used.
-                _ = ACHelper.SetSharedParametersFileAndCreateGroupIfDoesNotExist(m_doc).Definitions;
-                List<ACParameter> list
+                ACHelper.SetSharedParametersFileAndCreateGroupIfDoesNotExist(p_doc);
+                List<ACParameter> parameters
                     = (from p in ObjectsServerData.FirstOrDefault().Parameters
                        orderby p.BIMParameterName
                        select p).ToList();
-                int num = 0;
-                using (List<ACParameter>.Enumerator eNum = list.GetEnumerator())
+                int count = 0;
+                using (List<ACParameter>.Enumerator enumerator = parameters.GetEnumerator())
                 {
-                    while (eNum.MoveNext())
+                    while (enumerator.MoveNext())
                     {
                         if (Stop)
                         {
                             break;
                         }
-                        ACParameter parameter = eNum.Current;
+                        ACParameter parameter = enumerator.Current;
                         if (!ACHelper.IsValidParameters(parameter.RevitName))
                         {
                             continue;
@@ -183,7 +183,7 @@ namespace TaltaTor.BrowseContent
                             // over the type derived from the downloaded parameter.
                             ParameterType parameterType = ParameterType.Text;
                             TaltaTorParameterModel taltaTorParameterModel = parameterSettings.TaltaTorParameters
-                                .Where((TaltaTorParameterModel o) => o.Name.IsEqualTo(parameter.RevitName))
+                                .Where(o => o.Name.IsEqualTo(parameter.RevitName))
                                 .FirstOrDefault();
                             if (taltaTorParameterModel != null)
                             {
@@ -203,11 +203,11 @@ namespace TaltaTor.BrowseContent
                             Parameter parameterByName = p_elementType.GetParameterByName(parameter.RevitName);
                             if (parameterByName == null && !parameter.Obsolete)
                             {
-                                TaltaTor.Library.ParameterUtils.CreateParameter(ACExtension.GetUiApplication(m_doc), parameterModel, false);
+                                TaltaTor.Library.ParameterUtils.CreateParameter(p_doc.GetUiApplication(), parameterModel, false);
                             }
                             else if (parameterByName != null && parameter.Obsolete)
                             {
-                                TaltaTor.Library.ParameterUtils.RemoveTypeParameter(ACExtension.GetUiApplication(m_doc), parameterModel, false, false);
+                                TaltaTor.Library.ParameterUtils.RemoveTypeParameter(p_doc.GetUiApplication(), parameterModel, false, false);
                             }
                             // Looked up again because the create or remove call above may have
                             // changed whether the parameter exists.
@@ -216,21 +216,21 @@ namespace TaltaTor.BrowseContent
                             {
                                 // A value supplied by the settings overrides the downloaded value;
                                 // the downloaded value is used only when the settings return null.
-                                string text = parameterSettings.GetValue(parameter);
-                                if (text == null)
+                                string value = parameterSettings.GetValue(parameter);
+                                if (value == null)
                                 {
-                                    text = parameter.BIMParameterValue;
+                                    value = parameter.BIMParameterValue;
                                 }
-                                TaltaTor.Library.ParameterUtils.SetParameter(parameterByName, text);
+                                TaltaTor.Library.ParameterUtils.SetParameter(parameterByName, value);
                             }
                         }
                         catch (Exception)
                         {
                         }
-                        num++;
+                        count++;
                         // Same progress formula as the family variant; parameters skipped by
                         // IsValidParameters are not counted here either.
-                        ProgressValue = (int)((double)p_paramUpdateStart + (double)num * (p_paramUpdateStep / (double)list.Count));
+                        ProgressValue = (int)(p_paramUpdateStart + count * (p_paramUpdateStep / parameters.Count));
                         p_backgroundworker.ReportProgress(ProgressValue);
                     }
                 }

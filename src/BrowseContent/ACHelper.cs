@@ -123,7 +123,7 @@ namespace TaltaTor.BrowseContent
 			BuiltInParameterGroup group = (BuiltInParameterGroup)(-5000175);
 			try
 			{
-				group = (BuiltInParameterGroup)Enum.Parse(typeof(BuiltInParameterGroup), p_parameter.RevitGroup); ;
+				group = (BuiltInParameterGroup)Enum.Parse(typeof(BuiltInParameterGroup), p_parameter.RevitGroup);
 			}
 			catch (Exception)
 			{
@@ -801,7 +801,6 @@ namespace TaltaTor.BrowseContent
 			}
 
 			LogicalOrFilter categoryFilter = new LogicalOrFilter(filterList);
-			IList<FamilySymbol> famList = new List<FamilySymbol>();
 			FilteredElementCollector col = new FilteredElementCollector(p_doc);
 			col.WherePasses(new ElementClassFilter(typeof(FamilySymbol))).WherePasses(categoryFilter);
 
@@ -923,7 +922,6 @@ namespace TaltaTor.BrowseContent
 
 		public static void CheckModelDir()
 		{
-			string pluginPath = ACHelper.GetDllPath();
 			string saveModelTo = TaltaTor.Config.Instance.ModelFolder;
 			try
 			{

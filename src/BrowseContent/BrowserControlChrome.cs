@@ -40,8 +40,7 @@ namespace TaltaTor.BrowseContent
 
         internal string GetSrc()
         {
-            var src = m_browserView.Browser.GetHTML();
-            return src;
+            return m_browserView.Browser.GetHTML();
         }
 
         /// <summary>
@@ -50,7 +49,6 @@ namespace TaltaTor.BrowseContent
         /// </summary>
         private void Browser_StatusChangedEvent(Object sender, StatusEventArgs e)
         {
-            var url = m_browserView.Browser.URL;
             m_isReady = true;
             m_urlParam.Url = m_browserView.Browser.URL;
             WebBrowser_Navigated();
@@ -64,12 +62,7 @@ namespace TaltaTor.BrowseContent
 
         internal string GetUrl()
         {
-            var browser = m_browserView.Browser;
-            var cookies = browser.CookieStorage;
-            var html = browser.GetHTML();
-            var guard = browser.PermissionHandler;
-            var url = browser.URL;
-            return url;
+            return m_browserView.Browser.URL;
         }
 
         public override void ClearCache()
@@ -317,11 +310,11 @@ namespace TaltaTor.BrowseContent
         {
             if (p_args.Count() == 4)
             {
-                var commandsXml = BrowserControlChrome.GetArg(p_args, 0);
-                var paramsDiff = BrowserControlChrome.GetArg(p_args, 1);
-                var encodedParams = BrowserControlChrome.GetArg(p_args, 2);
-                var min = BrowserControlChrome.GetArg(p_args, 3);
-                m_parent.ExtExecute(commandsXml, paramsDiff, encodedParams, min);
+                var modelUrl = BrowserControlChrome.GetArg(p_args, 0);
+                var modelName = BrowserControlChrome.GetArg(p_args, 1);
+                var additionalUrl = BrowserControlChrome.GetArg(p_args, 2);
+                var additionalName = BrowserControlChrome.GetArg(p_args, 3);
+                m_parent.ExtExecute(modelUrl, modelName, additionalUrl, additionalName);
             }
 
             return null;

@@ -47,12 +47,10 @@ namespace TaltaTor.BrowseContent
 
         private void ContentBrowser_Activated(object sender, EventArgs e)
         {
-            string tmpUrl = string.Empty;
-
-            BrowserControlChrome compcon = m_browserControl as BrowserControlChrome;
-            if (compcon != null)
+            BrowserControlChrome chromeControl = m_browserControl as BrowserControlChrome;
+            if (chromeControl != null)
             {
-                var ret = compcon.GetUrl();
+                chromeControl.GetUrl();
             }
         }
 

@@ -46,9 +46,7 @@ namespace TaltaTor.BrowseContent
 
         private static string GetApiProtocol()
         {
-            var url = "https://";
-
-            return url;
+            return "https://";
         }
 
         private static string GetApi()

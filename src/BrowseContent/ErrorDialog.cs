@@ -28,11 +28,11 @@ namespace TaltaTor.BrowseContent
 
             BoForms.Instance.PlaceForm(this);
 
-            this.Shown += new EventHandler(this.ProgressBar_Shown);
+            this.Shown += new EventHandler(this.ErrorDialog_Shown);
             this.FormClosed += new FormClosedEventHandler(this.ErrorDialog_FormClosed);
         }
 
-        private void ProgressBar_Shown(object p_sender, EventArgs p_event)
+        private void ErrorDialog_Shown(object p_sender, EventArgs p_event)
         {
             if (Auth.IsTokenExpired() || Auth.IsTokenOld())
             {

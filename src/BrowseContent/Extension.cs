@@ -6,8 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using TaltaTor.Library;
 using ParameterUtils = TaltaTor.Library.ParameterUtils;
-using Mime = System.Net.Mime;
-using NewtonSoft = Newtonsoft.Json.Linq;
 
 namespace TaltaTor.BrowseContent
 {

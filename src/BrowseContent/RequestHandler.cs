@@ -80,16 +80,16 @@ namespace TaltaTor.BrowseContent
 
                     var namedFamilies = ACHelper.GetFamilies(doc);
                     var existingFamily = namedFamilies.Where(e => e.Name.IsEqualTo(famName)).FirstOrDefault();
-                    var _loadOpt = OverwriteParameterLoadOptions.GetNewOptions(existingFamily != null);
+                    var loadOptions = OverwriteParameterLoadOptions.GetNewOptions(existingFamily != null);
                     if (dlpb.m_downloadedAdditionalFile.Length > 0)
                     {
 
-                        if (_loadOpt != null)
+                        if (loadOptions != null)
                         {
-                            SpecifyType desp = new SpecifyType(dlpb.m_downloadedAdditionalFile);
-                            if (desp.ShowDialog() == DialogResult.OK)
+                            SpecifyType specifyType = new SpecifyType(dlpb.m_downloadedAdditionalFile);
+                            if (specifyType.ShowDialog() == DialogResult.OK)
                             {
-                                if (_loadOpt != null)
+                                if (loadOptions != null)
                                 {
                                     FamilySymbol familysymbol = null;
                                     using (Transaction t = new Transaction(doc, "MINEKKELLNEV"))
@@ -98,13 +98,13 @@ namespace TaltaTor.BrowseContent
                                         {
                                             List<string> typeNames = new List<string>();
                                             t.Start();
-                                            foreach (string sTemp in desp.SelectedTypeNameList)
+                                            foreach (string typeName in specifyType.SelectedTypeNameList)
                                             {
-                                                typeNames.Add(sTemp.Trim());
+                                                typeNames.Add(typeName.Trim());
                                             }
-                                            foreach (string sTemp in typeNames)
+                                            foreach (string typeName in typeNames)
                                             {
-                                                doc.LoadFamilySymbol(dlpb.m_downloadedModelFile, sTemp, _loadOpt, out familysymbol);
+                                                doc.LoadFamilySymbol(dlpb.m_downloadedModelFile, typeName, loadOptions, out familysymbol);
                                             }
                                             t.Commit();
                                         }
@@ -134,7 +134,7 @@ namespace TaltaTor.BrowseContent
                         Family fam = null;
                         if (dlpb.m_downloadedModelFile.Contains(".rfa"))
                         {
-                            if (_loadOpt != null)
+                            if (loadOptions != null)
                             {
 
 
@@ -144,7 +144,7 @@ namespace TaltaTor.BrowseContent
 
 
 
-                                    if (doc.LoadFamily(dlpb.m_downloadedModelFile, _loadOpt, out fam))
+                                    if (doc.LoadFamily(dlpb.m_downloadedModelFile, loadOptions, out fam))
                                     {
                                         famLoad = true;
 
@@ -175,10 +175,8 @@ namespace TaltaTor.BrowseContent
 
                         if (famLoad)
                         {
-                            ElementId feid = null;
-
-                            feid = fam.GetFamilySymbolIds().First();
-                            FamilySymbol fSymbol = doc.GetElement(feid) as FamilySymbol;
+                            ElementId symbolId = fam.GetFamilySymbolIds().First();
+                            FamilySymbol fSymbol = doc.GetElement(symbolId) as FamilySymbol;
 
 
 

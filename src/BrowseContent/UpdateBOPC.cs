@@ -31,13 +31,12 @@ namespace TaltaTor.BrowseContent
 
             var activeApp = commandData.Application.Application;
             UIApplication uiApp = commandData.Application;
-            var dLib = uiApp.ActiveUIDocument;
+            var uiDoc = uiApp.ActiveUIDocument;
 
-            var doc = commandData.Application.ActiveUIDocument.Document;
             VersionInfo.SetApplication(activeApp);
             //Set The original document
             ACBOPCManager.m_activeUIDoc = commandData.Application.ActiveUIDocument;
-            UpdateProgressBar updatebar = new UpdateProgressBar(dLib, true);
+            UpdateProgressBar updatebar = new UpdateProgressBar(uiDoc, true);
             if (updatebar.IsUpdate() == true)
             {
                 updatebar.Show();

@@ -29,12 +29,12 @@ namespace TaltaTor.Library
 
 		public static DialogResult ShowLogText(string msg)
 		{
-			return TaskDialog.Show(DevExtensions.Translate("Log Text"), msg, TaskDialogCommonButtons.Ok).ToDialogResult();
+			return TaskDialog.Show("Log Text".Translate(), msg, TaskDialogCommonButtons.Ok).ToDialogResult();
 		}
 
 		public static DialogResult ShowWarning(string msg)
 		{
-			return TaskDialog.Show(DevExtensions.Translate("Warning"), msg, TaskDialogCommonButtons.Ok).ToDialogResult();
+			return TaskDialog.Show("Warning".Translate(), msg, TaskDialogCommonButtons.Ok).ToDialogResult();
 		}
 	}
 }

@@ -135,13 +135,13 @@ namespace TaltaTor.Library
       if (definition == null)
       {
         // parameter does not exist, create a new External Definition in the Temporary Shared Parameter File
-        var optium = new ExternalDefinitionCreationOptions(param.Name, param.Type);
+        var options = new ExternalDefinitionCreationOptions(param.Name, param.Type);
         if (param.HasGuid)
         {
-          optium.GUID = param.Guid;
+          options.GUID = param.Guid;
         }
-        optium.Visible = param.Visible;
-        definition = grp.Definitions.Create(optium);
+        options.Visible = param.Visible;
+        definition = grp.Definitions.Create(options);
       }
 
       return definition;

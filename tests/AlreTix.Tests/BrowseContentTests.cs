@@ -15,7 +15,7 @@ using Application = System.Windows.Forms.Application;
 
 namespace AlreTix.Tests
 {
-    /// <summary>J2: the browse command downloads the product the page picks, then loads and places it.</summary>
+    /// <summary>The browse command downloads the product the page picks, then loads and places it.</summary>
     public class BrowseContentTests
     {
         private const string _kFiles = "https://localhost:5443/files/";

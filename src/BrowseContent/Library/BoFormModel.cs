@@ -34,7 +34,6 @@ namespace TaltaTor.BrowseContent.Library
         /// </summary>
         public void Upgrade()
         {
-            int version = Version;
             Version = VERSION_NUMBER;
         }
     }

@@ -68,7 +68,7 @@ namespace TaltaTor.BrowseContent.Library
 
             form.ShowInTaskbar = showInTaskbar;
 
-            Rectangle wa = System.Windows.Forms.Screen.FromControl(form).Bounds;
+            Rectangle bounds = System.Windows.Forms.Screen.FromControl(form).Bounds;
 
             if (topMost)
             {
@@ -92,7 +92,7 @@ namespace TaltaTor.BrowseContent.Library
                 // A stored position is used only if the whole window fits on the form's current
                 // screen and has no negative coordinates, so windows from a removed monitor are
                 // not lost off-screen.
-                if (layout.Location.X >= wa.Left && layout.Location.Y >= wa.Top && wa.Right >= layout.Location.X + layout.Size.Width && wa.Bottom >= layout.Location.Y + layout.Size.Height &&
+                if (layout.Location.X >= bounds.Left && layout.Location.Y >= bounds.Top && bounds.Right >= layout.Location.X + layout.Size.Width && bounds.Bottom >= layout.Location.Y + layout.Size.Height &&
                     layout.Location.X >= 0 && layout.Location.Y >= 0)
                 {
 
@@ -117,7 +117,6 @@ namespace TaltaTor.BrowseContent.Library
         public void AddForm(System.Windows.Forms.Form form)
         {
             bool isNew = false;
-            _= System.Windows.Forms.Screen.FromControl(form).Bounds;
             BoFormModel formLocation = Layouts.Where(f => f.FormName.IsEqualTo(form.Name)).FirstOrDefault();
             if (formLocation == null)
             {

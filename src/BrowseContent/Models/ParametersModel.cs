@@ -46,7 +46,6 @@ namespace TaltaTor.BrowseContent.Models
         /// </summary>
         public void Upgrade()
         {
-            int version = Version;
             this.Version = VERSION_NUMBER;
         }
 

@@ -226,13 +226,13 @@ namespace TaltaTor.Library.Models
       if ((File.GetAttributes(fileName) & FileAttributes.ReadOnly) != 0)
         return false;
 
-      var patterns = File.GetAccessControl(fileName).GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
+      var rules = File.GetAccessControl(fileName).GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
       var groups = WindowsIdentity.GetCurrent().Groups;
       var sidCurrentUser = WindowsIdentity.GetCurrent().User.Value;
-      if (patterns.OfType<System.Security.AccessControl.FileSystemAccessRule>().Any((r => { if (groups.Contains(r.IdentityReference) || r.IdentityReference.Value == sidCurrentUser) if (r.AccessControlType == System.Security.AccessControl.AccessControlType.Deny) return (r.FileSystemRights & System.Security.AccessControl.FileSystemRights.WriteData) == System.Security.AccessControl.FileSystemRights.WriteData; return false; })))
+      if (rules.OfType<System.Security.AccessControl.FileSystemAccessRule>().Any((r => { if (groups.Contains(r.IdentityReference) || r.IdentityReference.Value == sidCurrentUser) if (r.AccessControlType == System.Security.AccessControl.AccessControlType.Deny) return (r.FileSystemRights & System.Security.AccessControl.FileSystemRights.WriteData) == System.Security.AccessControl.FileSystemRights.WriteData; return false; })))
         return false;
       // Requires an explicit Allow rule with WriteData; inherited rules are included in the check.
-      return patterns.OfType<System.Security.AccessControl.FileSystemAccessRule>().Any((r => { if (groups.Contains(r.IdentityReference) || r.IdentityReference.Value == sidCurrentUser) if (r.AccessControlType == System.Security.AccessControl.AccessControlType.Allow) return (r.FileSystemRights & System.Security.AccessControl.FileSystemRights.WriteData) == System.Security.AccessControl.FileSystemRights.WriteData; return false; }));
+      return rules.OfType<System.Security.AccessControl.FileSystemAccessRule>().Any((r => { if (groups.Contains(r.IdentityReference) || r.IdentityReference.Value == sidCurrentUser) if (r.AccessControlType == System.Security.AccessControl.AccessControlType.Allow) return (r.FileSystemRights & System.Security.AccessControl.FileSystemRights.WriteData) == System.Security.AccessControl.FileSystemRights.WriteData; return false; }));
 
     }
 
