@@ -231,7 +231,8 @@ namespace TaltaTor.BrowseContent
             m_browserControl.SetProgress(progress);
             m_value = progress;
             long ticks = DateTime.Now.Ticks;
-            // Pumps messages for one second so the embedded page can show the new value.
+            // Pumps messages for a tenth of a second (1,000,000 ticks of 100 ns) so the embedded
+            // page can show the new value.
             do
             {
                 System.Windows.Forms.Application.DoEvents();
@@ -366,8 +367,8 @@ namespace TaltaTor.BrowseContent
         /// <summary>
         /// Moves the bar to start + count * step, rounded and clamped to 0..100. A move of less
         /// than one point only advances the counter. After a real move, the loop pumps messages for
-        /// one second (1,000,000 ticks of 100 ns), so the browser can redraw while the update holds
-        /// the UI thread.
+        /// a tenth of a second (1,000,000 ticks of 100 ns), so the browser can redraw while the
+        /// update holds the UI thread.
         /// </summary>
         private void StepProgress()
         {
